@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class BattleUI_ReloadingPopup : MonoBehaviour {
+	public UILabel WeaponReloadingLabel;
+}

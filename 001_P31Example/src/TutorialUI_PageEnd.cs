@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class TutorialUI_PageEnd : MonoBehaviour 
+{
+	//in OnEnable we go back to the menus
+	void OnEnable() 
+	{
+		Application.LoadLevel("menus");
+	}
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class UI_PopupPanel : MonoBehaviour {
+
+	public GameObject Background;
+	
+	// Update is called once per frame
+	void Update () 
+	{
+		BoxCollider col = GetComponent<BoxCollider>() as BoxCollider;
+		if (col != null)
+		{
+			Background.SetActive(col.enabled);
+		}
+	}
+}
