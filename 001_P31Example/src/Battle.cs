@@ -125,6 +125,7 @@ public class Battle : MonoBehaviour
 
     private Battle.Phase currentPhase;
     private Request roundPoll = null;
+    private Bot hostileBot = null;
 
     public static Vector3 initialLocalPosition;
     public static int initialRotation;
@@ -202,6 +203,18 @@ public class Battle : MonoBehaviour
         BattleUI.Instance.battleInProgress.hostileShip = HostileShip;
     }
 
+    private void OnHostileBotPhase(int pass)
+    {
+        if (pass != 2 || this.CurrentPhase != Battle.Phase.Planning)
+            return;
+
+        this.hostileBot.SetForNewRound(HostileShip, LocalShip);
+        HostileShip.MovementTarget = this.hostileBot.MovementTarget;
+        HostileShip.NextAttack = this.hostileBot.WeaponUse;
+        HostileShip.NextDefence = this.hostileBot.DefenseUse;
+        HostileShip.RoundReady = true;
+    }
+
     private void OnFetchHostileProfileImageResult(Texture2D texture)
     {
 		this.HostilePlayerFacebookTexture = texture;
@@ -221,6 +234,13 @@ public class Battle : MonoBehaviour
     private void Start()
     {
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
+
+        if (Battle.GameId == -1 || Battle.Type == Battle.BattleType.StarLeagueAi)
+        {
+            this.hostileBot = gameObject.AddComponent<Bot>();
+            this.hostileBot.BotSkill = (Bot.Skill)Battle.Difficulty;
+            this.PhaseChanged += OnHostileBotPhase;
+        }
 
         Battle_ShipAnimator animator = LocalShip.GetComponent<Battle_ShipAnimator>();
         Battle_ShipAnimator hostileAnimator = HostileShip.GetComponent<Battle_ShipAnimator>();

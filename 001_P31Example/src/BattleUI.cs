@@ -151,7 +151,7 @@ public class BattleUI : MonoBehaviour {
 	private void OnPhaseChange (int pass) {
 		if (pass == 1) {
 			if (Battle.Instance.CurrentPhase == Battle.Phase.Arrival) {
-				if (Battle.Type == Battle.BattleType.PVP) {
+				if (Battle.Type == Battle.BattleType.Legacy) {
 					Arrival.gameObject.SetActive(true);
 				} else {
 					Arrival2.gameObject.SetActive(true);
@@ -162,7 +162,7 @@ public class BattleUI : MonoBehaviour {
 				PlanningWait.gameObject.SetActive(false);
 				if (!ArrivalAnimationSequence.gameObject.activeInHierarchy) {
 					PlanningWait.gameObject.SetActive(false);
-					if (Battle.Type == Battle.BattleType.PVP) {
+					if (Battle.Type == Battle.BattleType.Legacy) {
 						Arrival.gameObject.SetActive(false);
 					} else {
 						Arrival2.gameObject.SetActive(false);
@@ -170,7 +170,7 @@ public class BattleUI : MonoBehaviour {
 					Planning.gameObject.SetActive(true);
 				}
 			} else if (Battle.Instance.CurrentPhase == Battle.Phase.PlanningAwaitOpponent) {
-				if (Battle.Type == Battle.BattleType.PVP) {
+				if (Battle.Type == Battle.BattleType.Legacy) {
 					Arrival.gameObject.SetActive(false);
 				} else {
 					Arrival2.gameObject.SetActive(false);
@@ -180,7 +180,7 @@ public class BattleUI : MonoBehaviour {
 			} else if (Battle.Instance.CurrentPhase == Battle.Phase.Combat) {
 				if (withdrawPopup.gameObject.activeInHierarchy) withdrawPopup.Close();
 				PlanningWait.gameObject.SetActive(false);
-				if (Battle.Type == Battle.BattleType.PVP) {
+				if (Battle.Type == Battle.BattleType.Legacy) {
 					Arrival.gameObject.SetActive(false);
 				} else {
 					Arrival2.gameObject.SetActive(false);
@@ -188,7 +188,7 @@ public class BattleUI : MonoBehaviour {
 				Planning.gameObject.SetActive(false);
 			} else if (Battle.Instance.CurrentPhase == Battle.Phase.GameEnd) {
 				PlanningWait.gameObject.SetActive(false);
-				if (Battle.Type == Battle.BattleType.PVP) {
+				if (Battle.Type == Battle.BattleType.Legacy) {
 					Arrival.gameObject.SetActive(false);
 				} else {
 					Arrival2.gameObject.SetActive(false);
@@ -222,7 +222,7 @@ public class BattleUI : MonoBehaviour {
 					yield return new WaitForSeconds(1);
 				}
 
-				if (Battle.Type == Battle.BattleType.PVP) {
+				if (Battle.Type == Battle.BattleType.Legacy) {
 					GameEnd.gameObject.SetActive(true);
 				} else {
 					GameEnd2.gameObject.SetActive(true);
@@ -230,7 +230,7 @@ public class BattleUI : MonoBehaviour {
 			}
 		} else {
 			yield return new WaitForSeconds(8);
-			if (Battle.Type == Battle.BattleType.PVP) {
+			if (Battle.Type == Battle.BattleType.Legacy) {
 				GameEnd.gameObject.SetActive(true);
 			} else {
 				GameEnd2.gameObject.SetActive(true);

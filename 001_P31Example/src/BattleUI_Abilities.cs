@@ -109,7 +109,7 @@ public class BattleUI_Abilities : UnityEngine.MonoBehaviour {
 			BattleUI.Instance.Planning.AddMessageToQueue("[AAFFAA]Engineering:[FFFFFF] Outer defenses regeneration disabled.");
 		}
 		
-		Player.Local.UsefulBools[(int)Player.UsefulBool.RepairDefensiveFields] = !defenseRegen.value;
+		Player.Local.UsefulBools[(int)Player.UsefulBooleans.DisableAutoRegen] = !defenseRegen.value;
 		ship.DefenseRegen = defenseRegen.value;
 		RefreshUI();
 	}
@@ -122,7 +122,7 @@ public class BattleUI_Abilities : UnityEngine.MonoBehaviour {
 			BattleUI.Instance.Planning.AddMessageToQueue("[AAFFAA]Engineering:[FFFFFF] Repair bots cancelled.");
 		}
 		
-		Player.Local.UsefulBools[(int)Player.UsefulBool.RepairHull] = !repairBots.value;
+		Player.Local.UsefulBools[(int)Player.UsefulBooleans.DisableAutoRepair] = !repairBots.value;
 		ship.HealthRegen = repairBots.value;
 		RefreshUI();
 	}

@@ -51,7 +51,7 @@ public class BattleUI_HostileTag : MonoBehaviour
 
         Battle_Ship u = Battle.Instance.LocalShip;
 
-        if(ScanPopup.GetComponent<MenuUI_Popup>().Result == MenuUI_Popup.Outcome.OK && !u.PerformsScan)
+        if(ScanPopup.GetComponent<MenuUI_Popup>().Result == MenuUI_Popup.CloseReason.Ok && !u.PerformsScan)
         {
             Battle.Instance.LocalShip.PerformsScan = true;
 
@@ -86,7 +86,7 @@ public class BattleUI_HostileTag : MonoBehaviour
     {
         foreach(Battle_DefenceThird dT in Battle.Instance.HostileShip.DefenseThirds)
         {
-            dT.defense = shield.value ? Battle_Ship.Defence.Shields : armour.value ? Battle_Ship.Defence.Armour : Battle_Ship.Defence.PointDefense;
+            dT.defense = shield.value ? Battle_Ship.Defence.Shield : armour.value ? Battle_Ship.Defence.Armour : Battle_Ship.Defence.PointDefense;
 
             dT.gameObject.SetActive(Battle.Instance.LocalShip.PerformsScan);
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using Mafia;
 using UnityEngine;
 
 /// <summary>

@@ -12,7 +12,7 @@ public class BattleUI_ScanPopup : MonoBehaviour {
 	public GameObject scanPrefab;
 	
 	private void OnDisable() {
-		if(popup.Result == MenuUI_Popup.CloseReason.Okay) {
+		if(popup.Result == MenuUI_Popup.CloseReason.Ok) {
 			NGUITools.PlaySound(scanned);
 			GameObject scan = (GameObject)Instantiate(scanPrefab);
 			scan.transform.parent = Battle.Instance.LocalShip.transform;

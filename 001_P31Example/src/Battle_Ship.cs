@@ -50,7 +50,8 @@ public class Battle_Ship : MonoBehaviour
 	{
 		Laser,
 		Cannon,
-		Missile
+		Missile,
+		Disruptor
 	}
 	
 	public enum Defence

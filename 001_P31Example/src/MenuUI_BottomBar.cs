@@ -107,7 +107,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 		Config.Instance.OnFacebookProfilePictureChanged += RefreshProfilePicture;
 		rateApp.OnPopupClosed += delegate
 		{
-			if (rateApp.Result == MenuUI_Popup.PopupResult.Yes)
+			if (rateApp.Result == MenuUI_Popup.CloseReason.Ok)
 			{
 				Application.OpenURL("market://details?id=com.galsaria.warspace");
 			}

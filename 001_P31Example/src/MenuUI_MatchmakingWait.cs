@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Language = PlayerPrefsEncrypted.LanguageUtility;
 
 public class MenuUI_MatchmakingWait : MonoBehaviour
 {

@@ -282,11 +282,11 @@ public 	MenuUI_GameInformation InfoPage;
 							Player.Local.Ships[i].IsInBattle = true;
 							
 							if(kv.Value.ToString().Contains("in_game_sl_ai"))
-								Player.Local.Ships[i].InBattleType = Ship.BattleType.STARLEAGUE_COMP;
+								Player.Local.Ships[i].InBattleType = Ship.BattleType.StarLeagueAi;
 							else if(kv.Value.ToString().Contains("in_game_sl"))
-								Player.Local.Ships[i].InBattleType = Ship.BattleType.STARLEAGUE_PVP;
+								Player.Local.Ships[i].InBattleType = Ship.BattleType.StarLeague;
 							else
-								Player.Local.Ships[i].InBattleType = Ship.BattleType.NORMAL;
+								Player.Local.Ships[i].InBattleType = Ship.BattleType.Legacy;
 							
 							if(kv.Value.ToString().Contains("waiting"))
 							{

@@ -18,7 +18,7 @@ public class TutorialUI_Page9b : MonoBehaviour
 		handIcon.SetActive(false);
 		
 		// make sure the defence third's properly shown now as well
-		Battle_DefenceThird[] defThirds =  Tutorial.Instance.LocalShip.DefenseThirds;
+		var defThirds =  Tutorial.Instance.LocalShip.DefenseThirds;
 		foreach (Battle_DefenceThird t in defThirds)
 		{
 			t.gameObject.SetActive(true);

@@ -28,19 +28,19 @@ public sealed class Serializer : TypeModel {
 	private static void Write(Player obj, ProtoWriter dest) {
 		if(obj.GetType() != typeof(Player)) ThrowUnexpectedSubtype(typeof(Player), obj.GetType());
 		int val = obj.SelectedShipIndex;
-		if(val != 0) { ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteInt32(val, dest); }
+		if(val != 0) { ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val, dest); }
 		bool val2 = obj.GuidesEnabled;
-		if(val2 != false) { ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val2, dest); }
+		if(val2 != false) { ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val2, dest); }
 		bool[] arr = obj.GuidePagesViewed;
 		if(arr != null) {
 			foreach(bool val3 in arr) {
-				ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val3, dest);
+				ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val3, dest);
 			}
 		}
 		string val4 = obj.Password;
 		if(val4 != null) { ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val4, dest); }
 		bool val5 = obj.HasDisabledAds;
-		if(val5 != false) { ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val5, dest); }
+		if(val5 != false) { ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val5, dest); }
 		string val6 = obj.username;
 		if(val6 != null) { ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val6, dest); }
 		string val7 = obj.HostAssigned;
@@ -48,27 +48,27 @@ public sealed class Serializer : TypeModel {
 		string val8 = obj.PortAssigned;
 		if(val8 != null) { ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val8, dest); }
 		bool val9 = obj.Music;
-		if(val9 != false) { ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val9, dest); }
+		if(val9 != false) { ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val9, dest); }
 		bool val10 = obj.ShowAbilities;
-		if(val10 != false) { ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val10, dest); }
+		if(val10 != false) { ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val10, dest); }
 		bool[] arr2 = obj.LevelsPlayed;
 		if(arr2 != null) {
 			foreach(bool val11 in arr2) {
-				ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val11, dest);
+				ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val11, dest);
 			}
 		}
 		int val12 = obj.BattlesLost;
-		if(val12 != 0) { ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteInt32(val12, dest); }
+		if(val12 != 0) { ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val12, dest); }
 		int val13 = obj.BattlesPlayed;
-		if(val13 != 0) { ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteInt32(val13, dest); }
+		if(val13 != 0) { ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val13, dest); }
 		bool val14 = obj.SoundEffects;
-		if(val14 != false) { ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val14, dest); }
+		if(val14 != false) { ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val14, dest); }
 		bool val15 = obj.StorePassword;
-		if(val15 != false) { ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val15, dest); }
+		if(val15 != false) { ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val15, dest); }
 		bool[] arr3 = obj.UsefulBools;
 		if(arr3 != null) {
 			foreach(bool val16 in arr3) {
-				ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Varint, dest); ProtoWriter.WriteBoolean(val16, dest);
+				ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val16, dest);
 			}
 		}
 	}
@@ -93,7 +93,7 @@ public sealed class Serializer : TypeModel {
 					else {
 						SubItemToken subItemToken = ProtoReader.StartSubItem(source);
 						list = new List<bool>();
-						while (ProtoReader.HasSubValue(WireType.Varint, source)) { list.Add(source.ReadBoolean()); }
+						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list.Add(source.ReadBoolean()); }
 						ProtoReader.EndSubItem(subItemToken, source);
 					}
 					int oldLen = oldArr == null ? 0 : oldArr.Length;
@@ -153,7 +153,7 @@ public sealed class Serializer : TypeModel {
 					else {
 						SubItemToken subItemToken1 = ProtoReader.StartSubItem(source);
 						list1 = new List<bool>();
-						while (ProtoReader.HasSubValue(WireType.Varint, source)) { list1.Add(source.ReadBoolean()); }
+						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list1.Add(source.ReadBoolean()); }
 						ProtoReader.EndSubItem(subItemToken1, source);
 					}
 					int oldLen1 = oldArr1 == null ? 0 : oldArr1.Length;
@@ -189,7 +189,7 @@ public sealed class Serializer : TypeModel {
 					else {
 						SubItemToken subItemToken2 = ProtoReader.StartSubItem(source);
 						list2 = new List<bool>();
-						while (ProtoReader.HasSubValue(WireType.Varint, source)) { list2.Add(source.ReadBoolean()); }
+						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list2.Add(source.ReadBoolean()); }
 						ProtoReader.EndSubItem(subItemToken2, source);
 					}
 					int oldLen2 = oldArr2 == null ? 0 : oldArr2.Length;
