@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -49,7 +48,6 @@ public class Game
 {
 	public const float FrameTime = 1f / 30f;
 	const string Commands = "commands: show | click <path> [x z] | type <path> <text> | wait <seconds> | quit";
-	static readonly FieldInfo unanswered = typeof(Interop).GetField("unanswered", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	Settings settings;
 	GameObject selected;
@@ -145,7 +143,7 @@ public class Game
 	{
 		FrameLoop.Step(FrameTime);
 		if (Application.quitRequested) Stop("The game quit.");
-		else if (!settings.Editor && Interop.Instance != null && unanswered != null && ((System.Collections.IList)unanswered.GetValue(Interop.Instance)).Count > 0) Thread.Sleep(1);
+		else if (!settings.Editor && Interop.Instance != null && Interop.Instance.PendingRequests > 0) Thread.Sleep(1);
 	}
 
 	// The first second of the first scene, so that its screens have started before the first command

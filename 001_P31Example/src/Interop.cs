@@ -90,6 +90,12 @@ public class Interop : MonoBehaviour
 			client.Close();
 	}
 	
+	// Requests sent and not answered yet
+	public int PendingRequests
+	{
+		get { return unanswered.Count; }
+	}
+	
 	public Request SendRequest( Dictionary<string, object> data, OperationCodes code )
 	{
 		Request request = new Request( data, code );
@@ -107,7 +113,6 @@ public class Interop : MonoBehaviour
 		data.Add( "f", "9" );
 		data.Add( "user", user );
 		data.Add( "password", password );
-		data.Add( "version", Version );
 		
 		Request request = SendRequest( data, OperationCodes.Runtime );
 		request.OnComplete += OnLoginComplete;
@@ -158,6 +163,8 @@ public class Interop : MonoBehaviour
 			{
 				if( message.Code == 1 && OnLoggedInElsewhere != null )
 					OnLoggedInElsewhere();
+				else if( message.Code == 2 && OnVersionMismatch != null )
+					OnVersionMismatch();
 				continue;
 			}
 			
@@ -213,6 +220,7 @@ public class Interop : MonoBehaviour
 		Dictionary<string, object> data = new Dictionary<string, object>( request.Parameters );
 		data[ "_uid" ] = Player.Local != null ? Player.Local.Id : 0;
 		data[ "_key" ] = Player.Local != null ? Player.Local.SessionKey : 0;
+		data[ "_ver" ] = Version;
 		
 		try
 		{

@@ -14,6 +14,7 @@ public class MenuUI_IncomingChallengePopup : MonoBehaviour
 	public UILabel challengerName;
 	public UILabel shipName;
 	public UILabel shipClass;
+	public MenuUI_NovaLeagueChallenge shipViews;
 
 	private Request answer;
 
@@ -34,6 +35,8 @@ public class MenuUI_IncomingChallengePopup : MonoBehaviour
 		challengerName.text = HostilePlayerData.Username;
 		shipName.text = HostileShipData.Name;
 		shipClass.text = HostileShipData.Weight + " tonne " + Utilities.WeightToClass(HostileShipData.Weight);
+		shipViews.LocalViewedShip = Player.Local.Ships[Player.Local.SelectedShipIndex];
+		shipViews.HostileViewedShip = HostileShipData;
 	}
 
 	void OnPopupClosing()

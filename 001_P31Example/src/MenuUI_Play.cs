@@ -11,7 +11,8 @@ public class MenuUI_Play : MonoBehaviour
 	public MenuUI_Popup withdrawPopup;
 	public UILabel shipState;
 
-	void Start()
+	// Awake, not Start: the page opens inside the sidebar's Start, which asks the ship states at once
+	void Awake()
 	{
 		EventDelegate.Add(legacyButton.onClick, OnLegacyClick);
 		EventDelegate.Add(starLeagueButton.onClick, OnStarLeagueClick);

@@ -1,12 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// The selected ship's model on the Play page.
+/// The selected ship's model on the Play page, turned by the MenuUI_HostileShipView beside.
 /// </summary>
 public class MenuUI_Play3d : MonoBehaviour
 {
-	GameObject model;
-
 	void OnEnable()
 	{
 		MenuUI.Instance.OnShipChange += Refresh;
@@ -21,34 +19,17 @@ public class MenuUI_Play3d : MonoBehaviour
 
 	void Refresh()
 	{
-		Ship ship = Player.Local.SelectedShipIndex < 0 ? null : Player.Local.Ships[Player.Local.SelectedShipIndex];
-		model = ShowModel(transform, model, ship);
-	}
-
-	void Update()
-	{
-		if (model != null)
-			model.transform.rotation *= Quaternion.Euler(0, 15 * Time.deltaTime, 0);
+		Show(GetComponent<MenuUI_HostileShipView>(), Player.Local.SelectedShipIndex < 0 ? null : Player.Local.Ships[Player.Local.SelectedShipIndex]);
 	}
 
 	/// <summary>
-	/// Replaces the model under holder by the model of the ship (none when ship is null).
+	/// Puts the ship's model in the view; a view turns its model only once it has one.
 	/// </summary>
-	public static GameObject ShowModel(Transform holder, GameObject model, Ship ship)
+	public static void Show(MenuUI_HostileShipView view, Ship ship)
 	{
-		if (model != null)
-			Destroy(model);
 		if (ship == null)
-			return null;
-
-		string modelPath = "Ships/ship" + ship.HullIndex;
-		if (ship.Weight >= 100 && ship.HullIndex < 10)
-			modelPath += "_up";
-
-		model = (GameObject)Instantiate(Resources.Load(modelPath));
-		model.layer = holder.gameObject.layer;
-		model.transform.parent = holder;
-		model.transform.localPosition = Vector3.zero;
-		return model;
+			return;
+		view.ViewedShip = ship;
+		view.enabled = true;
 	}
 }

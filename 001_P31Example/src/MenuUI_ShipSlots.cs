@@ -54,7 +54,7 @@ public class MenuUI_ShipSlots : MonoBehaviour
     
     void PurchaseShipyardSlotPopup_OnPopupClosed() 
     {
-        RefreshUI();
+        StartCoroutine("DelayedRefresh"); // the purchase closes the popup before it counts the new slot
     }
 
     void OnDisable() {

@@ -3,5 +3,4 @@ using UnityEngine;
 
 public class SpriteText : MonoBehaviour
 {
-	public string text = "";
 }

@@ -82,7 +82,12 @@ namespace GameServer
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
-			finally { c.Close(); lock (conns) conns.Remove(c); }
+			finally
+			{
+				c.Close();
+				lock (conns) conns.Remove(c);
+				lock (gate) queue.RemoveAll(q => q.A.Conn == c);	// a vanished client waits in no queue
+			}
 		}
 
 		static byte[] Frame(int id, int code, bool ok, D data)
@@ -102,6 +107,12 @@ namespace GameServer
 		(int, bool, D) Handle(Conn c, D p)
 		{
 			int f = I(p, "f");
+			// a client of another version is refused; one already in the game hears of it (notice 2)
+			if (RequiredVersion != null && S(p, "_ver") != RequiredVersion)
+			{
+				if (f != 9) c.Send(Frame(0, 2, true, new D()));
+				return Fail(2);
+			}
 			if (f == 9) return Login(c, p);
 			var a = accounts.Find(x => !x.Ai && S(x.P.Id) == S(p, "_uid") && S(x.P.SessionKey) == S(p, "_key"));
 			if (a == null) return Fail();
@@ -264,7 +275,6 @@ namespace GameServer
 
 		(int, bool, D) Login(Conn c, D p)
 		{
-			if (RequiredVersion != null && S(p, "version") != RequiredVersion) return Fail(2);
 			string user = S(p, "user"), pw = S(p, "password") ?? "";
 			if (string.IsNullOrEmpty(user)) return Fail(1);
 			var a = accounts.Find(x => !x.Ai && x.P.Username == user);

@@ -1,6 +1,6 @@
 // Stand-in for NGUI (Tasharen Entertainment): the controls (UIButton, UIToggle, UIInput, UIProgressBar, UISlider),
-// UIEventListener and UICamera.lastHit. Controls react to the messages NGUI's camera sends (OnClick, OnSelect,
-// OnDrag, OnPress) and run their EventDelegate lists, with the static current set while they run.
+// UIEventListener and UICamera.lastHit. Controls react to the messages NGUI's camera sends (OnClick, OnSelect)
+// and run their EventDelegate lists, with the static current set while they run.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,7 +49,7 @@ public class UIToggle : MonoBehaviour
 	public bool optionCanBeNone;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
-	bool mValue;
+	bool mValue, mStarted;
 
 	/// <summary>Setting true turns the others of the group off; a grouped toggle only goes off by itself when optionCanBeNone.</summary>
 	public bool value
@@ -64,6 +64,7 @@ public class UIToggle : MonoBehaviour
 	void Set(bool state)
 	{
 		if (mValue == state) return;
+		if (!mStarted) { mValue = state; return; }	// as NGUI: before Start the value is only recorded
 		if (state && group != 0)
 			foreach (UIToggle other in list.ToArray())
 				if (other != this && other.group == group) other.Set(false);
@@ -73,6 +74,9 @@ public class UIToggle : MonoBehaviour
 		try { EventDelegate.Execute(onChange); }
 		finally { current = null; }
 	}
+
+	// NGUI's Start applies the recorded value and notifies once
+	void Start() { mStarted = true; mValue = !mValue; Set(!mValue); }
 
 	void OnEnable() { list.Add(this); }
 
@@ -156,8 +160,6 @@ public class UIEventListener : MonoBehaviour
 	void OnClick() { if (onClick != null) onClick(gameObject); }
 
 	void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }
-
-	void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
 }
 
 /// <summary>NGUI's touch camera: lastHit is what the latest touch ray hit (the host sets it with each touch it sends).</summary>

@@ -4,16 +4,13 @@ using UnityEngine;
 
 public class UIPanel : UIRect
 {
-	float mAlpha = 1f;
-
 	/// <summary>The visible area: centre x, y and size x, y, moved by clipOffset.</summary>
 	public Vector4 baseClipRegion;
 	public Vector2 clipOffset;
 
 	public override float alpha
 	{
-		get { return mAlpha; }
-		set { mAlpha = Mathf.Clamp01(value); }
+		set { }
 	}
 
 	public override Vector3[] worldCorners
@@ -81,42 +78,17 @@ public class UIScrollView : MonoBehaviour
 		UIPanel panel = GetComponent<UIPanel>();
 		if (panel != null) panel.clipOffset = startClipOffset;
 	}
-
-	/// <summary>Moves the content by delta, keeping the visible area where it is.</summary>
-	public void Drag(Vector2 delta)
-	{
-		transform.localPosition += new Vector3(delta.x, delta.y, 0f);
-		UIPanel panel = GetComponent<UIPanel>();
-		if (panel != null) panel.clipOffset -= delta;
-	}
 }
 
-/// <summary>Passes drags on a list item to its scroll view: OnDrag moves it, OnPress(false) ends the drag.</summary>
 public class UIDragScrollView : MonoBehaviour
 {
 	public UIScrollView scrollView;
-
-	bool dragged;
-
-	void OnDrag(Vector2 delta)
-	{
-		if (scrollView == null) return;
-		scrollView.Drag(delta);
-		dragged = true;
-	}
-
-	void OnPress(bool pressed)
-	{
-		if (pressed || !dragged || scrollView == null) return;
-		dragged = false;
-		if (scrollView.onDragFinished != null) scrollView.onDragFinished();
-	}
 }
 
 /// <summary>Lays its active children out in cells, in child order, at Start and when repositionNow is set.</summary>
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement { Horizontal, Vertical }
+	public enum Arrangement { Horizontal }
 
 	public Arrangement arrangement = Arrangement.Horizontal;
 	public int maxPerLine;

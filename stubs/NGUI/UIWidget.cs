@@ -26,7 +26,7 @@ public abstract class UIRect : MonoBehaviour
 	public AnchorPoint bottomAnchor = new AnchorPoint(0f);
 	public AnchorPoint topAnchor = new AnchorPoint(1f);
 
-	public abstract float alpha { get; set; }
+	public abstract float alpha { set; }
 
 	/// <summary>Bottom-left, top-left, top-right, bottom-right, in world space.</summary>
 	public abstract Vector3[] worldCorners { get; }
@@ -103,7 +103,6 @@ public class UIWidget : UIRect
 
 	public override float alpha
 	{
-		get { return color.a; }
 		set { color.a = value; }
 	}
 

@@ -41,7 +41,6 @@ namespace Prime31
 		public static bool paying;
 		/// <summary>The response of a refused purchase: 1 cancelled by the user (-1003: the signature failed verification).</summary>
 		public static int refusal = 1;
-		/// <summary>The price shown for every product.</summary>
 		public static string price = "$0.99";
 
 		/// <summary>Raises queryInventorySucceededEvent: the owned products among skus, and every sku on sale.</summary>

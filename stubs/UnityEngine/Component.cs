@@ -11,7 +11,7 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner.transform; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
+		public string tag { set { } }
 		public override string name { get { return owner.name; } set { owner.name = value; } }
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
@@ -20,7 +20,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>( bool includeInactive = false ) { return owner.GetComponentInChildren<T>( includeInactive ); }
 		public T[] GetComponentsInChildren<T>( bool includeInactive = false ) { return owner.GetComponentsInChildren<T>( includeInactive ); }
 		public void SendMessage( string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver ) { owner.SendMessage( methodName, value, options ); }
-		public void SendMessage( string methodName, SendMessageOptions options ) { owner.SendMessage( methodName, null, options ); }
 	}
 
 	public class Behaviour : Component
@@ -71,9 +70,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine( string methodName ) { FrameLoop.Stop( this, c => c.name == methodName ); }
-		public void StopCoroutine( IEnumerator routine ) { FrameLoop.Stop( this, c => c.root == routine ); }
-		public void StopCoroutine( Coroutine routine ) { FrameLoop.Stop( this, c => c == routine ); }
-		public void StopAllCoroutines() { FrameLoop.Stop( this, c => true ); }
 	}
 
 	public class YieldInstruction { }
@@ -83,7 +79,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal string name;
-		internal IEnumerator root;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
 		internal object wait;		// null (next frame), WaitForSeconds, WaitForEndOfFrame or Coroutine

@@ -18,11 +18,6 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static bool atEndOfFrame;
 
-		public static void Run( int frames, float deltaTime )
-		{
-			for( int i = 0; i < frames; i++ ) Step( deltaTime );
-		}
-
 		// One frame: level load, Start, trigger contacts, Update, coroutines, LateUpdate, end-of-frame coroutines, destroys.
 		public static void Step( float deltaTime )
 		{
@@ -257,7 +252,7 @@ namespace UnityEngine
 		// Coroutines: a started one runs at once up to its first yield.
 		internal static Coroutine Start( MonoBehaviour owner, string name, IEnumerator routine )
 		{
-			Coroutine c = new Coroutine { owner = owner, name = name, root = routine };
+			Coroutine c = new Coroutine { owner = owner, name = name };
 			c.stack.Push( routine );
 			coroutines.Add( c );
 			Advance( c );
@@ -333,7 +328,6 @@ namespace UnityEngine
 		internal static int frameCount;
 		static float delta;
 
-		public static float time { get { return (float)now; } }
 		public static float deltaTime { get { return delta; } }
 		public static float timeSinceLevelLoad { get { return (float)( now - levelStart ); } }
 		public static float realtimeSinceStartup { get { return (float)now; } }
@@ -395,7 +389,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log( object message ) { Console.WriteLine( message ); }
-		public static void LogWarning( object message ) { Console.WriteLine( "Warning: " + message ); }
 		public static void LogError( object message ) { Console.WriteLine( "Error: " + message ); }
 		public static void LogException( Exception exception ) { Console.WriteLine( "Exception: " + exception ); }
 	}

@@ -15,9 +15,6 @@ namespace UnityEngine
 		readonly Transform ownTransform;
 
 		public int layer;
-		public string tag = "Untagged";
-
-		public GameObject() : this( "New Game Object" ) { }
 
 		public GameObject( string name )
 		{

@@ -17,7 +17,7 @@ namespace UnityEngine
 		}
 	}
 
-	// Plays over its clip's length in simulated time (or until stopped, when looping).
+	// Plays over its clip's length in simulated time.
 	public class AudioSource : Behaviour
 	{
 		bool playing;
@@ -25,9 +25,8 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public bool loop { get; set; }
 
-		public bool isPlaying { get { return ( playing && clip != null && ( loop || Time.now < startedAt + clip.length ) ) || Time.now < oneShotEnd; } }
+		public bool isPlaying { get { return ( playing && clip != null && Time.now < startedAt + clip.length ) || Time.now < oneShotEnd; } }
 		public void Play() { playing = true; startedAt = Time.now; }
 		public void Stop() { playing = false; oneShotEnd = 0; }
 		public void PlayOneShot( AudioClip clip, float volumeScale = 1f ) { if( clip != null ) oneShotEnd = Math.Max( oneShotEnd, Time.now + clip.length ); }
@@ -35,9 +34,8 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
+		public void Stop() { }
 	}
 
 	public class Renderer : Component
@@ -64,7 +62,6 @@ namespace UnityEngine
 					sharedMaterial = new Material( sharedMaterial ) { owner = this };
 				return sharedMaterial;
 			}
-			set { sharedMaterial = value; }
 		}
 	}
 
@@ -83,61 +80,34 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		internal Renderer owner;	// the renderer whose own copy this is
-
-		public Color color { get; set; } = Color.white;
-		public Texture mainTexture { get; set; }
 
 		Material() { }
 		public Material( Material source )
 		{
 			name = source.name;
-			color = source.color;
-			mainTexture = source.mainTexture;
-			floats = new Dictionary<string, float>( source.floats );
 		}
 
-		public void SetFloat( string propertyName, float value ) { floats[propertyName] = value; }
-		public float GetFloat( string propertyName ) { float v; return floats.TryGetValue( propertyName, out v ) ? v : 0f; }
+		public void SetFloat( string propertyName, float value ) { }
 	}
 
 	public class Texture : Object
 	{
-		public int width { get; protected set; }
-		public int height { get; protected set; }
 		protected Texture() { }
 	}
 
 	public class Texture2D : Texture
 	{
-		public Texture2D( int width, int height ) { this.width = width; this.height = height; }
+		public Texture2D( int width, int height ) { }
 	}
 
 	public class Mesh : Object
 	{
-		Vector3[] points = new Vector3[0];
-
-		public Vector3[] vertices { get { return points; } set { points = value ?? new Vector3[0]; bounds = Bounds.Around( points ); } }
-		public int[] triangles { get; set; } = new int[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
+		public Vector3[] vertices { set { bounds = Bounds.Around( value ); } }
+		public int[] triangles { get; set; }
 		public Bounds bounds { get; private set; }
 
-		// Per vertex: the normalised sum of the normals of the triangles around it.
-		public void RecalculateNormals()
-		{
-			var n = new Vector3[points.Length];
-			for( int i = 0; i + 2 < triangles.Length; i += 3 )
-			{
-				int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-				Vector3 face = Vector3.Cross( points[b] - points[a], points[c] - points[a] );
-				n[a] += face;
-				n[b] += face;
-				n[c] += face;
-			}
-			for( int i = 0; i < n.Length; i++ ) n[i] = n[i].normalized;
-			normals = n;
-		}
+		public void RecalculateNormals() { }
 	}
 
 	public class MeshFilter : Component

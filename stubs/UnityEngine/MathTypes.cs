@@ -8,15 +8,6 @@ namespace UnityEngine
 		public float x, y;
 
 		public Vector2( float x, float y ) { this.x = x; this.y = y; }
-
-		public static Vector2 zero { get { return new Vector2( 0, 0 ); } }
-		public float magnitude { get { return (float)Math.Sqrt( x * x + y * y ); } }
-
-		public static Vector2 operator +( Vector2 a, Vector2 b ) { return new Vector2( a.x + b.x, a.y + b.y ); }
-		public static Vector2 operator -( Vector2 a, Vector2 b ) { return new Vector2( a.x - b.x, a.y - b.y ); }
-		public static Vector2 operator *( Vector2 a, float d ) { return new Vector2( a.x * d, a.y * d ); }
-		public static implicit operator Vector3( Vector2 v ) { return new Vector3( v.x, v.y, 0 ); }
-		public override string ToString() { return string.Format( "({0:F1}, {1:F1})", x, y ); }
 	}
 
 	public struct Vector3
@@ -24,21 +15,17 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3( float x, float y, float z ) { this.x = x; this.y = y; this.z = z; }
-		public Vector3( float x, float y ) { this.x = x; this.y = y; this.z = 0; }
 
 		public static Vector3 zero { get { return new Vector3( 0, 0, 0 ); } }
 		public static Vector3 one { get { return new Vector3( 1, 1, 1 ); } }
 		public static Vector3 up { get { return new Vector3( 0, 1, 0 ); } }
 		public static Vector3 down { get { return new Vector3( 0, -1, 0 ); } }
 		public static Vector3 forward { get { return new Vector3( 0, 0, 1 ); } }
-		public static Vector3 back { get { return new Vector3( 0, 0, -1 ); } }
 		public static Vector3 right { get { return new Vector3( 1, 0, 0 ); } }
-		public static Vector3 left { get { return new Vector3( -1, 0, 0 ); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return (float)Math.Sqrt( sqrMagnitude ); } }
 		public Vector3 normalized { get { return Normalize( this ); } }
-		public void Normalize() { this = Normalize( this ); }
 
 		public static Vector3 Normalize( Vector3 v )
 		{
@@ -49,7 +36,6 @@ namespace UnityEngine
 		public static Vector3 Cross( Vector3 a, Vector3 b ) { return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x ); }
 		public static float Angle( Vector3 from, Vector3 to ) { return (float)Math.Acos( Mathf.Clamp( Dot( from.normalized, to.normalized ), -1f, 1f ) ) * Mathf.Rad2Deg; }
 		public static float Distance( Vector3 a, Vector3 b ) { return ( a - b ).magnitude; }
-		public static Vector3 Lerp( Vector3 a, Vector3 b, float t ) { t = Mathf.Clamp01( t ); return a + ( b - a ) * t; }
 		public static Vector3 Scale( Vector3 a, Vector3 b ) { return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z ); }
 
 		public static Vector3 operator +( Vector3 a, Vector3 b ) { return new Vector3( a.x + b.x, a.y + b.y, a.z + b.z ); }
@@ -64,14 +50,11 @@ namespace UnityEngine
 
 		public override bool Equals( object o ) { return o is Vector3 && this == (Vector3)o; }
 		public override int GetHashCode() { return x.GetHashCode() ^ ( y.GetHashCode() << 2 ) ^ ( z.GetHashCode() >> 2 ); }
-		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1})", x, y, z ); }
 	}
 
 	public struct Vector4
 	{
 		public float x, y, z, w;
-
-		public Vector4( float x, float y, float z, float w ) { this.x = x; this.y = y; this.z = z; this.w = w; }
 	}
 
 	public struct Quaternion
@@ -114,7 +97,6 @@ namespace UnityEngine
 				}
 				return new Vector3( Deg( ex ), Deg( ey ), Deg( ez ) );
 			}
-			set { this = Euler( value ); }
 		}
 
 		static float Deg( double rad )
@@ -173,8 +155,6 @@ namespace UnityEngine
 			Vector3 t = 2 * Vector3.Cross( u, v );
 			return v + q.w * t + Vector3.Cross( u, t );
 		}
-
-		public override string ToString() { return string.Format( "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w ); }
 	}
 
 	public static class Mathf
@@ -192,10 +172,8 @@ namespace UnityEngine
 		public static float Sqrt( float f ) { return (float)Math.Sqrt( f ); }
 		public static float Min( float a, float b ) { return a < b ? a : b; }
 		public static int Min( int a, int b ) { return a < b ? a : b; }
-		public static float Max( float a, float b ) { return a > b ? a : b; }
 		public static int Max( int a, int b ) { return a > b ? a : b; }
 		public static float Clamp( float v, float min, float max ) { return v < min ? min : v > max ? max : v; }
-		public static int Clamp( int v, int min, int max ) { return v < min ? min : v > max ? max : v; }
 		public static float Pow( float f, float p ) { return (float)Math.Pow( f, p ); }
 		public static int RoundToInt( float f ) { return (int)Math.Round( f, MidpointRounding.ToEven ); }
 		public static float DeltaAngle( float current, float target )
@@ -205,7 +183,6 @@ namespace UnityEngine
 			return d > 180f ? d - 360f : d;
 		}
 		public static float Clamp01( float v ) { return Clamp( v, 0f, 1f ); }
-		public static float Lerp( float a, float b, float t ) { return a + ( b - a ) * Clamp01( t ); }
 		public static bool Approximately( float a, float b ) { return Math.Abs( b - a ) < Math.Max( 1e-6f * Math.Max( Math.Abs( a ), Math.Abs( b ) ), float.Epsilon * 8 ); }
 	}
 
@@ -217,9 +194,6 @@ namespace UnityEngine
 		public Color( float r, float g, float b ) : this( r, g, b, 1f ) { }
 
 		public static Color white { get { return new Color( 1, 1, 1, 1 ); } }
-		public static Color black { get { return new Color( 0, 0, 0, 1 ); } }
-		public static Color clear { get { return new Color( 0, 0, 0, 0 ); } }
-		public override string ToString() { return string.Format( "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a ); }
 	}
 
 	public struct Bounds
@@ -231,12 +205,6 @@ namespace UnityEngine
 		public Vector3 extents { get { return size * 0.5f; } }
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
-
-		public bool Contains( Vector3 p )
-		{
-			Vector3 lo = min, hi = max;
-			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-		}
 
 		public void Encapsulate( Vector3 p )
 		{
@@ -271,16 +239,9 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static int seedValue = Environment.TickCount;
-		static System.Random rng = new System.Random( seedValue );
+		static System.Random rng = new System.Random( Environment.TickCount );
 
-		public static int seed
-		{
-			get { return seedValue; }
-			set { seedValue = value; rng = new System.Random( value ); }
-		}
-
-		public static float value { get { return (float)rng.NextDouble(); } }
+		public static int seed { set { rng = new System.Random( value ); } }
 
 		// max is exclusive; a max below min gives a value in (max, min], as Unity does.
 		public static int Range( int min, int max )

@@ -16,7 +16,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 
-		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals( object o ) { return ReferenceEquals( this, o ) || ( o == null && destroyed ); }
 		public override int GetHashCode() { return id; }
 
@@ -80,7 +79,6 @@ namespace UnityEngine
 			map[src] = dst;
 			map[src.transform] = dst.transform;
 			dst.layer = src.layer;
-			dst.tag = src.tag;
 			dst.SetActive( src.activeSelf );
 			dst.transform.localPosition = src.transform.localPosition;
 			dst.transform.localRotation = src.transform.localRotation;
@@ -134,12 +132,6 @@ namespace UnityEngine
 			}
 			return found.ToArray();
 		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			T[] all = FindObjectsOfType<T>();
-			return all.Length > 0 ? all[0] : null;
-		}
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -149,9 +141,6 @@ namespace UnityEngine
 
 	[AttributeUsage( AttributeTargets.Field )]
 	public sealed class SerializeField : Attribute { }
-
-	[AttributeUsage( AttributeTargets.Class )]
-	public sealed class ExecuteInEditMode : Attribute { }
 
 	// AddComponent adds the required component first when it is missing.
 	[AttributeUsage( AttributeTargets.Class, AllowMultiple = true )]

@@ -12,9 +12,6 @@ namespace UnityEngine
 		// The collider's box in its own transform's space.
 		internal virtual Bounds LocalBox { get { return new Bounds( Vector3.zero, Vector3.one ); } }
 
-		// The world box around the transformed local box.
-		public Bounds bounds { get { return transform.WorldBox( LocalBox, new Dictionary<Transform, Transform.Affine>() ); } }
-
 		internal bool Usable { get { return enabled && !destroyed && owner.activeInHierarchy && !owner.IsAsset; } }
 
 		// The ray against the local box (a ray starting inside does not hit it, as in Unity).
@@ -62,8 +59,6 @@ namespace UnityEngine
 	{
 		public Collider collider { get; internal set; }
 		public Vector3 point { get; set; }
-		public float distance { get; set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public static class Physics
@@ -80,7 +75,7 @@ namespace UnityEngine
 				float d;
 				if( ( ( 1 << c.gameObject.layer ) & layerMask ) == 0 || !c.Raycast( ray, maxDistance, out d ) ) continue;
 				maxDistance = d;
-				hitInfo = new RaycastHit { collider = c, point = ray.GetPoint( d ), distance = d };
+				hitInfo = new RaycastHit { collider = c, point = ray.GetPoint( d ) };
 				hit = true;
 			}
 			return hit;
@@ -167,24 +162,13 @@ namespace UnityEngine
 	// A plain projection (perspective or orthographic) from the transform's position and rotation over the whole screen.
 	public class Camera : Behaviour
 	{
-		float? aspectOverride;
-
-		public float fieldOfView { get; set; } = 60f;
+		public float fieldOfView { get; } = 60f;
 		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
-		public float nearClipPlane { get; set; } = 0.3f;
+		public float orthographicSize { get; } = 5f;
+		public float nearClipPlane { get; } = 0.3f;
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
-		public float aspect { get { return aspectOverride ?? (float)Screen.width / Screen.height; } set { aspectOverride = value; } }
-
-		public static Camera main
-		{
-			get
-			{
-				foreach( Camera c in allCameras ) if( c.tag == "MainCamera" ) return c;
-				return null;
-			}
-		}
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		// The enabled cameras of active objects.
 		public static Camera[] allCameras { get { return Array.FindAll( FindObjectsOfType<Camera>(), c => c.enabled ); } }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
 		internal readonly List<Transform> children = new List<Transform>();
@@ -55,7 +53,6 @@ namespace UnityEngine
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint( Vector3 p )
 		{
@@ -71,23 +68,11 @@ namespace UnityEngine
 		}
 
 		public void LookAt( Transform target, Vector3 worldUp ) { LookAt( target.position, worldUp ); }
-		public void LookAt( Transform target ) { LookAt( target.position, Vector3.up ); }
 		public void LookAt( Vector3 worldPosition ) { LookAt( worldPosition, Vector3.up ); }
 		public void LookAt( Vector3 worldPosition, Vector3 worldUp )
 		{
 			Vector3 d = worldPosition - position;
 			if( d != Vector3.zero ) rotation = Quaternion.LookRotation( d, worldUp );
-		}
-
-		public void Rotate( Vector3 eulers, Space relativeTo = Space.Self )
-		{
-			if( relativeTo == Space.Self ) localRotation = localRotation * Quaternion.Euler( eulers );
-			else rotation = Quaternion.Euler( eulers ) * rotation;
-		}
-
-		public void Translate( Vector3 translation, Space relativeTo = Space.Self )
-		{
-			position += relativeTo == Space.Self ? rotation * translation : translation;
 		}
 
 		// The map from local to world space: world = x * p.x + y * p.y + z * p.z + t.

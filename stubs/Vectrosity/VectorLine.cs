@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-	public enum LineType { Continuous, Discrete }
+	public enum LineType { Discrete }
 
 	public class VectorLine
 	{
@@ -20,7 +20,6 @@ namespace Vectrosity
 
 		public bool active
 		{
-			get { return vectorObject.activeSelf; }
 			set { vectorObject.SetActive(value); }
 		}
 
