@@ -1,7 +1,7 @@
 // Builds objects of the game's real classes from compact tables (Scenes.cs), with a generic filler that gives each
 // component's unset references new objects of their declared types. Table lines:
-//   "[-|?]path: Type.. @Layer x,y,z"  an object (its missing parents too) and its components; '-' starts inactive,
-//                                '?' only in bot mode; then its layer and position
+//   "[-|?|!]path: Type.. @Layer x,y,z"  an object (its missing parents too) and its components; '-' starts inactive,
+//                                '?' only in bot mode, '!' an asset (a prefab the scene refers to); then its layer and position
 //   "Type & Type.. Name:Type"    what is made beside every such component: components, and children by name
 //   "path>/target[:Method]"      a click on path (a button) opens target, or sends it Method
 //   "path~/target:Type.field"    the text of the input at path goes on each change into that field (NGUI's PropertyBinding)
@@ -33,6 +33,7 @@ class Builder
 	readonly Dictionary<Type, List<Component>> declared = new Dictionary<Type, List<Component>>();
 	readonly Queue<Component> unfilled = new Queue<Component>();
 	readonly List<GameObject> roots = new List<GameObject>();
+	readonly List<GameObject> assets = new List<GameObject>();
 	readonly GameObject root;		// a prefab's root (paths are relative to it), or null for a scene
 
 	Builder(GameObject root, string[][] tables)
@@ -52,6 +53,7 @@ class Builder
 		while (unfilled.Count > 0) Fill(unfilled.Dequeue());
 		foreach (string line in openers) Open(line);
 		while (unfilled.Count > 0) Fill(unfilled.Dequeue());
+		foreach (GameObject go in assets) Resources.MakePrefab(go);
 	}
 
 	/// <summary>Builds the tables' objects in the scene (or anywhere outside a scene build: they live at once).</summary>
@@ -71,7 +73,8 @@ class Builder
 	void Declare(string line)
 	{
 		string path = line.Split(':')[0].Trim(), active = path.StartsWith("-") ? "off" : path.StartsWith("?") ? "bot" : "on";
-		GameObject go = At(path.TrimStart('-', '?'), true);
+		GameObject go = At(path.TrimStart('-', '?', '!'), true);
+		if (path.StartsWith("!")) assets.Add(go);
 		string[] words = line.Contains(":") ? Split(line.Substring(line.IndexOf(':') + 1)) : new string[0];
 		foreach (string w in words)
 			if (w.StartsWith("@")) go.layer = LayerMask.NameToLayer(w.Substring(1).Replace('_', ' '));

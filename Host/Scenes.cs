@@ -134,8 +134,8 @@ static class Scenes
 		"Offline: Battle_Offline", "UI/Battle: BattleUI", "Battle: Battle", "Arena: Battle_Arena", "ArrivalAnimation: Battle_ArrivalAnimation",
 		"-MovementArea: Battle_MovementArea", "-ClickBot: ClickBot", "-UI/Battle/Arrival: BattleUI_Arrival", "-UI/Battle/Arrival2: BattleUI_Arrival2",
 		"-UI/Battle/Planning: BattleUI_Planning", "UI/Battle/Planning/Abilities: BattleUI_Abilities", "-UI/Battle/Planning/HostileTag: BattleUI_HostileTag",
-		"-Obstacles/Asteroids: BoxCollider MeshRenderer @ObstacleAsteroid", "-Obstacles/GasCloud: BoxCollider MeshRenderer @ObstacleGasCloud",
-		"-Obstacles/Nebula: BoxCollider MeshRenderer Battle_Nebula @ObstacleNebula", "Battle_Arena.obstaclePrefabs=/Obstacles/Asteroids,/Obstacles/GasCloud,/Obstacles/Nebula",
+		"!Obstacles/Asteroids: BoxCollider MeshRenderer @ObstacleAsteroid", "!Obstacles/GasCloud: BoxCollider MeshRenderer @ObstacleGasCloud",
+		"!Obstacles/Nebula: BoxCollider MeshRenderer Battle_Nebula @ObstacleNebula", "Battle_Arena.obstaclePrefabs=/Obstacles/Asteroids,/Obstacles/GasCloud,/Obstacles/Nebula",
 		"/Obstacles/Asteroids:BoxCollider.size=300,100,300", "/Obstacles/GasCloud:BoxCollider.size=300,100,300", "/Obstacles/Nebula:BoxCollider.size=300,100,300",
 		"BattleUI.Camera2d=/UI", "BattleUI.withdrawPopup=/UI/Battle/Popups/Withdraw", "BattleUI.sfxToggle=+ToggleExtender", "BattleUI.musicToggle=+ToggleExtender",
 		"BattleUI_ScanPopup.popup=self", "BattleUI_AirstrikePopup.popup=self", "BattleUI_DisruptorPopup.popup=self",
@@ -146,7 +146,11 @@ static class Scenes
 		"/UI/Battle/Popups/ScanPopup:MenuUI_Popup.OkButton=/UI/Battle/Popups/ScanPopup/okButton",
 		"/UI/Battle/Popups/ScanPopup:MenuUI_Popup.CancelButton=/UI/Battle/Popups/ScanPopup/cancelButton",
 	}.Concat(Popups("UI/Battle/Popups", "Withdraw:BattleUI_WithdrawPopup", "ScanPopup:BattleUI_ScanPopup", "AirstrikePopup:BattleUI_AirstrikePopup",
-		"DisruptorPopup:BattleUI_DisruptorPopup", "LoggedInElsewhere:MenuUI_LoggedInElsewhere", "ConnectionLostPopup:MenuUI_ConnectionLostPopup", "VersionMismatch:MenuUI_Version"))
+		"DisruptorPopup:BattleUI_DisruptorPopup", "LoggedInElsewhere:MenuUI_LoggedInElsewhere", "ConnectionLostPopup:MenuUI_ConnectionLostPopup", "VersionMismatch:MenuUI_Version",
+		"Asteroids:BattleUI_DisableablePopup", "GasCloud:BattleUI_DisableablePopup", "Nebula:BattleUI_DisableablePopup"))
+		// the obstacles' popups, each with its "do not show again" toggle
+		.Concat(new[] { "Asteroids:asteroidsPopup", "GasCloud:gasCloudPopup", "Nebula:nebulaPopup" }.SelectMany(p => new[] {
+			"/UI/Battle/Popups/" + p.Split(':')[0] + ".StoredValue=" + p.Split(':')[0], "Battle_Arena." + p.Split(':')[1] + "=/UI/Battle/Popups/" + p.Split(':')[0] }))
 		.Concat(new[] { "/UI/Battle/Popups/ConnectionLostPopup.thisPopup=self", "/UI/Battle/Popups/Withdraw/withdraw.group=6", "/UI/Battle/Popups/Withdraw/menus.group=6" })
 		.Concat(new[] { "Laser", "Cannon", "Missile" }.Select(t => "/UI/Battle/Planning/" + t + ".group=7"))
 		.Concat(new[] { "Shield", "Armor", "PointDefence" }.Select(t => "/UI/Battle/Planning/" + t + ".group=8"))

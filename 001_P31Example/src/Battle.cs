@@ -862,6 +862,7 @@ public class Battle : MonoBehaviour
         else if (Battle.Map == 7)
         {
             laserModifier += 0.15f;
+            cannonModifier += 0.15f;
             missileModifier += 0.15f;
         }
 

@@ -53,7 +53,7 @@ public class BattleUI_CombatLog : MonoBehaviour
             object shipData2 = null;
             int pid1 = Convert.ToInt32(Battle.RoundsSoFar["pid1"]);
             int pid2 = Convert.ToInt32(Battle.RoundsSoFar["pid2"]);
-            var round = Battle.RoundsSoFar["round_" + (i - 1)] as Dictionary<string, object>;
+            var round = Battle.RoundsSoFar["round_" + i] as Dictionary<string, object>;
             Battle_Ship.StateData currentState;
             if (pid1 == Player.Local.Id && round.TryGetValue("ship1", out shipData1) && shipData1 != null) currentState = Battle_Ship.Deserialize(Convert.FromBase64String((string)shipData1), null);
             else if (pid2 == Player.Local.Id && round.TryGetValue("ship2", out shipData2) && shipData2 != null) currentState = Battle_Ship.Deserialize(Convert.FromBase64String((string)shipData2), null);
@@ -67,9 +67,9 @@ public class BattleUI_CombatLog : MonoBehaviour
             var roundStart = Battle.Instance.LocalShip.State;
             var enemyRoundStart = Battle.Instance.HostileShip.State;
 
-            if (Battle.RoundsSoFar.ContainsKey("round_" + i) && i != Battle.Round - 1)
+            if (Battle.RoundsSoFar.ContainsKey("round_" + (i + 1)))
             {
-                round = Battle.RoundsSoFar["round_" + i] as Dictionary<string, object>;
+                round = Battle.RoundsSoFar["round_" + (i + 1)] as Dictionary<string, object>;
                 if (pid1 == Player.Local.Id && round.TryGetValue("ship1", out shipData1) && shipData1 != null) roundStart = Battle_Ship.Deserialize(Convert.FromBase64String((string)shipData1), null);
                 else if (pid2 == Player.Local.Id && round.TryGetValue("ship2", out shipData2) && shipData2 != null) roundStart = Battle_Ship.Deserialize(Convert.FromBase64String((string)shipData2), null);
                 else { Debug.LogError("Can't decode local ship state for round " + i); return; }
@@ -90,30 +90,30 @@ public class BattleUI_CombatLog : MonoBehaviour
             if (rDamageLocal > 0)
             {
                 string localReport = string.Empty;
-                localReport = "[AAFFAA]Tactical[FFFFFF]: [FF9999]Their " + enemyRoundStart.NextAttack;
-                if (enemyRoundStart.PerformsAirstrike) localReport += " and " + enemyRoundStart.NextAirstrike + " airstrike";
+                localReport = "[AAFFAA]Tactical[FFFFFF]: [FF9999]Their " + enemyState.NextAttack;
+                if (enemyState.PerformsAirstrike) localReport += " and " + enemyState.NextAirstrike + " airstrike";
                 localReport += " damaged us for " + rDamageLocal.ToString("0.0");
                 label.text += localReport + "\n";
             }
             else
             {
-                label.text += "[AAFFAA]Tactical[FFFFFF]: Their " + enemyRoundStart.NextAttack + " was absorbed by our " + roundStart.NextDefence + "\n";
+                label.text += "[AAFFAA]Tactical[FFFFFF]: Their " + enemyState.NextAttack + " was absorbed by our " + currentState.NextDefence + "\n";
             }
 
             if (rDamageEnemy > 0)
             {
                 string hostileReport = string.Empty;
-                hostileReport = "[AAFFAA]Tactical[FFFFFF]: Our " + roundStart.NextAttack;
-                if (roundStart.PerformsAirstrike) hostileReport += " and " + roundStart.NextAirstrike + " airstrike";
+                hostileReport = "[AAFFAA]Tactical[FFFFFF]: Our " + currentState.NextAttack;
+                if (currentState.PerformsAirstrike) hostileReport += " and " + currentState.NextAirstrike + " airstrike";
                 hostileReport += " damaged enemy for " + rDamageEnemy.ToString("0.0");
                 label.text += hostileReport + "\n";
             }
             else
             {
-                label.text += "[AAFFAA]Tactical[FFFFFF]: Our " + roundStart.NextAttack + " was absorbed by enemy " + enemyRoundStart.NextDefence + "\n";
+                label.text += "[AAFFAA]Tactical[FFFFFF]: Our " + currentState.NextAttack + " was absorbed by enemy " + enemyState.NextDefence + "\n";
             }
 
-            if (enemyRoundStart.PerformsScan)
+            if (enemyState.PerformsScan)
             {
                 label.text += "[AAFFAA]Tactical[FFFFFF]: Enemy is deep scanning us!\n";
                 if (i == Battle.Round - 1)

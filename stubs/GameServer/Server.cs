@@ -434,7 +434,7 @@ namespace GameServer
 			challenges.RemoveAll(x => x.G == g);
 			for (int s = 0; s < 2; s++)
 			{
-				g.Reward[s] = g.Winner < 0 ? 50 : g.Winner == s ? 100 : 25;
+				g.Reward[s] = r.State[s] == "2" ? 0 : g.Winner < 0 ? 50 : g.Winner == s ? 100 : 25;	// a withdrawn side earns nothing
 				var a = g.A[s];
 				if (a.Ai) continue;
 				a.Pending.Add(g);

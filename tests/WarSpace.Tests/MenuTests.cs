@@ -193,7 +193,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void TheLobbyShowsYourTurnWithdrawsAndPaysTheResult()
+	public void TheLobbyShowsYourTurnWithdrawsAndReportsTheResult()
 	{
 		using (TestGame test = new TestGame())
 		using (RawClient rival = new RawClient())
@@ -205,7 +205,7 @@ public class MenuTests
 			test.Do("click Play/withdrawButton", "click Withdraw/withdrawButton");
 			Assert.True(test.WaitFor(() => TestGame.Active("OldGame") != null));
 			Assert.Equal("Defeat", MenuUI.Instance.BottomBar.oldBattle.outcomeLabel.text);
-			Assert.Equal(salvage + 25, Player.Local.Salvage);
+			Assert.Equal(salvage, Player.Local.Salvage);	// a withdrawn side earns nothing
 			Assert.False(Player.Local.Ships[0].IsInBattle);
 			Assert.False(MenuUI.Instance.Play.withdrawButton.gameObject.activeInHierarchy);
 			test.Do("click OldGame/okButton", "click motd");

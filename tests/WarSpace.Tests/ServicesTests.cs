@@ -15,9 +15,12 @@ public class ServicesTests
 	{
 		using (TestGame test = new TestGame("settings"))
 		{
-			test.Do("click SettingsToggle", "wait 1", "click guidesToggle", "click PlayToggle", "click legacyButton", "wait 2", "click easyAi", "click aiBar/AI", "wait 3");
+			UnityEngine.Random.seed = 3;	// a map with obstacles
+			test.Do("click SettingsToggle", "wait 1", "click guidesToggle", "click PlayToggle", "click legacyButton", "wait 2", "click easyAi", "click aiBar/AI", "wait 25");
 			Assert.Equal("battle_template", Application.loadedLevelName);
-			test.Do("click musicToggle", "click sfxToggle", "quit");
+			// an asteroid field's popup, told not to show again
+			Battle_Arena.Instance.obstacles.Find(o => o.layer == LayerMask.NameToLayer("ObstacleAsteroid")).SendMessage("OnClick");
+			test.Do("wait 0.5", "click Asteroids/disable", "click musicToggle", "click sfxToggle", "quit");
 
 			// a restart on the same save folder, with no user or password given: the saved ones log in
 			Game again = new Game();
@@ -29,7 +32,7 @@ public class ServicesTests
 			Assert.True(TestGame.Active("musicToggle").GetComponent<UIToggle>().value && TestGame.Active("sfxToggle").GetComponent<UIToggle>().value);
 			again.Execute("quit");
 			Player saved = Utilities.LoadState("local");
-			Assert.True(saved.Music && saved.SoundEffects && saved.GuidesEnabled);
+			Assert.True(saved.Music && saved.SoundEffects && saved.GuidesEnabled && saved.UsefulBools[(int)Player.UsefulBooleans.Asteroids]);
 			Assert.Equal("pw", saved.Password);
 		}
 	}
