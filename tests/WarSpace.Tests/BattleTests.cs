@@ -37,13 +37,13 @@ public class BattleTests
 		return Convert.ToBase64String(m.ToArray());
 	}
 
-	// The rival waits in legacy matchmaking, the game finds it (the rival is pid1, the game pid2), both place their
-	// ships for round 0 and the game comes to the planning of round 1
-	static RawClient Meet(TestGame test, string blob, RawClient rival = null)
+	// The rival waits in matchmaking f (14 legacy, 30 Star League), the game finds it (the rival is pid1, the game pid2),
+	// both place their ships for round 0 and the game comes to the planning of round 1
+	static RawClient Meet(TestGame test, string blob, RawClient rival = null, string f = "14")
 	{
 		rival = rival ?? new RawClient();
-		Assert.True(rival.Send("14", "shipId", rival.ShipId).Ok);
-		test.Do("click legacyButton");
+		Assert.True(rival.Send(f, "shipId", rival.ShipId).Ok);
+		test.Do(f == "14" ? "click legacyButton" : "click starLeagueButton");
 		Assert.True(test.WaitFor(() => Battle.Instance != null, 10));
 		rival.Send("6", "gid", Battle.GameId, "round", 0, "data", blob);
 		Assert.True(Planning(test));
@@ -51,11 +51,11 @@ public class BattleTests
 		return rival;
 	}
 
-	// The rival's orders for a round and its end state (active) after the combat; returns the game's orders as the rival gets them
-	static Battle_Ship.StateData Play(RawClient rival, int round, string blob)
+	// The rival's orders for a round and its end state (active unless given) after the combat; returns the game's orders as the rival gets them
+	static Battle_Ship.StateData Play(RawClient rival, int round, string blob, int state = 0)
 	{
 		var sync = rival.Send("6", "gid", Battle.GameId, "round", round, "data", blob).Data;
-		rival.Send("2", "gid", Battle.GameId, "round", round, "data", blob, "state", 0);
+		rival.Send("2", "gid", Battle.GameId, "round", round, "data", blob, "state", state);
 		return Battle_Ship.Deserialize(Convert.FromBase64String((string)sync["ship2"]), null);
 	}
 
@@ -119,6 +119,58 @@ public class BattleTests
 			test.Do("click nextButton", "wait 3", "click nextButton", "wait 3", "click nextButton", "wait 1");
 			Assert.Equal("menus", Application.loadedLevelName);
 			Assert.Equal(salvage + 100, Player.Local.Salvage);
+		}
+	}
+
+	[Fact]
+	public void AStarLeagueBattleEndsOnItsOwnGameEndScreenWithTheServersRankRatingAndReward()
+	{
+		using (TestGame test = new TestGame())
+		using (RawClient rival = Meet(test, Blob(6), null, "30"))
+		{
+			Assert.Equal(Battle.BattleType.StarLeague, Battle.Type);
+			float salvage = Player.Local.Salvage;
+			test.Do("click Laser", "click Shield", "click Planning/Play", "wait 3");
+			Play(rival, 1, Blob(6), 1);	// the rival's ship is destroyed
+			BattleUI_GameEnd2 end = UI.GameEnd2;
+			Assert.True(test.WaitFor(() => end.gameObject.activeInHierarchy, 90));
+			test.Do("wait 20");	// the rating, the rank and the reward come up one after the other
+			var result = rival.Send("1", "gid", Battle.GameId, "round", 1).Data;	// the server's result; the game is pid2
+			int rank = int.Parse((string)result["jl_ur2"]);
+			Assert.Equal("Victory", end.gameOutcome.text);
+			Assert.Equal(float.Parse((string)result["jl_rating2"]).ToString("0.0"), end.ratingValue.text);
+			Assert.Equal(rank + Utilities.Ordinal(rank), end.rankValue.text);
+			Assert.Equal("+" + result["jl_reward2"], end.eonarsDelta.text);
+			test.Do("click nextButton", "wait 1");
+			Assert.Equal("menus", Application.loadedLevelName);
+			Assert.Equal(salvage + 100, Player.Local.Salvage);
+		}
+	}
+
+	[Fact]
+	public void AStarLeagueGameAgainstTheServersAiIsResumedAndItsBotPlaysTheAiThroughTheServerToTheEnd()
+	{
+		using (TestGame test = new TestGame())
+		{
+			// while the player is away, its ship gets a game against the server's AI persona (f=33); the player comes back
+			test.Do("quit");
+			using (RawClient me = MenuTests.As(test.User))
+				Assert.Contains("game", me.Send("33", "shipId", me.ShipId).Data.Keys);
+			MenuTests.Restart(test);
+			test.Do("click starLeagueButton");
+			Assert.True(test.WaitFor(() => Battle.Instance != null, 10));
+			Assert.True(Battle.ResumedFlag);
+			Assert.Equal(Battle.BattleType.StarLeagueAi, Battle.Type);
+			Assert.NotNull(Battle.Instance.GetComponent<Bot>());
+			// no rival: the Bot's orders for the hostile side go to the server as the AI persona's (pid2)
+			while (Planning(test) && Battle.Instance.CurrentPhase != Battle.Phase.GameEnd)
+				test.Do("click Laser", "click Shield", "click Planning/Play");
+			Assert.True(Local.HullIntegrity <= 0 || Hostile.HullIntegrity <= 0);
+			Assert.True(test.WaitFor(() => UI.GameEnd2.gameObject.activeInHierarchy, 20));	// after the server's result (f=19)
+			test.Do("wait 1");	// the screen starts
+			string outcome = Hostile.HullIntegrity > 0 ? "Defeat" : Local.HullIntegrity > 0 ? "Victory" : "Draw";
+			Assert.Equal(outcome, UI.GameEnd2.gameOutcome.text);
+			Assert.Equal(outcome == "Victory" ? 100 : outcome == "Defeat" ? 25 : 50, UI.GameEnd2.salvageReward);	// jl_reward1
 		}
 	}
 
