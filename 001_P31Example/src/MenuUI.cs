@@ -35,12 +35,11 @@ public class MenuUI : MonoBehaviour
 
 	/// <summary>
 	/// The local Eonar balance changed; credited is true when Eonars were earned or granted
-	/// (rewards, purchases): the server does not know of those yet, so the balance is synced.
+	/// (rewards, purchases), false when they were spent: the server knows of neither, so the balance is synced.
 	/// </summary>
 	public void NotifyEonarChange(bool credited)
 	{
-		if (credited)
-			Utilities.SyncParameter(Player.Local, "Salvage", Player.Local.Salvage);
+		Utilities.SyncParameter(Player.Local, "Salvage", Player.Local.Salvage);
 
 		if (OnEonarsChange != null)
 			OnEonarsChange();

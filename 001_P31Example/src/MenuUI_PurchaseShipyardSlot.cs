@@ -201,6 +201,7 @@ public class MenuUI_PurchaseShipyardSlot : MonoBehaviour
         }
 
         Utilities.SaveState(Player.Local, "local");
+        MenuUI.Instance.NotifyEonarChange(false);
     }
 
     void OnPurchaseResult(string product, Purchaser.PurchaseResult result)
