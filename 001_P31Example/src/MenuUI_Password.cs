@@ -41,6 +41,8 @@ public class MenuUI_Password : MonoBehaviour
 		{
 			MenuUI.Instance.GenericPrompt.Title.text = "Password Change";
 			MenuUI.Instance.GenericPrompt.Detail.text ="Password succesfully changed.";
+			Player.Local.Password = newPassword.value;
+			Utilities.SaveState(Player.Local, "local");
 		}
 		else
 		{

@@ -80,6 +80,7 @@ public class MenuUI_RenamePlayer : MonoBehaviour
             Player.Local.username = rename.value;
             MenuUI.Instance.BottomBar.profileName.text = rename.value;
             MenuUI.Instance.Settings.profileName.text = rename.value;   
+            Utilities.SaveState(Player.Local, "local");
         }
         else
         {
