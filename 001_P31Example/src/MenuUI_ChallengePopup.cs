@@ -206,6 +206,7 @@ public class MenuUI_ChallengePopup : MonoBehaviour
 				
 				Battle.ResumedFlag = false;
                 Battle.IsChallenge = true;
+                Battle.Type = Battle.BattleType.Legacy;
                 Battle.Round = 0;
 				Application.LoadLevel("battle_template");
             }

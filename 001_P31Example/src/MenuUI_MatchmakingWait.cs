@@ -483,6 +483,7 @@ public class MenuUI_MatchmakingWait : MonoBehaviour
 		// Since we are not receiving this data from the back-end, which we would normally sync from
 		// we must set things manually to default values
 		Battle.GameId = -1;
+		Battle.Type = Battle.BattleType.Legacy;
 		
 		Battle.ResumedFlag = false;
 		
