@@ -211,6 +211,8 @@ public class Battle : MonoBehaviour
         this.hostileBot.SetForNewRound(HostileShip, LocalShip);
         HostileShip.MovementTarget = this.hostileBot.MovementTarget;
         HostileShip.NextAttack = this.hostileBot.WeaponUse;
+        while (LocalShip.PerformsDisrupt && HostileShip.NextAttack == LocalShip.NextDisrupt)
+            HostileShip.NextAttack = (Battle_Ship.Weapon)UnityEngine.Random.Range(0, 3);
         HostileShip.NextDefence = this.hostileBot.DefenseUse;
         HostileShip.RoundReady = true;
     }
