@@ -65,9 +65,11 @@ public class BattleTests
 		using (TestGame test = new TestGame())
 		{
 			float salvage = Player.Local.Salvage;
+			Battle.Type = Battle.BattleType.StarLeague;	// as after a Star League game
 			test.Do("click legacyButton", "wait 1", "click aiBar/AI");
 			Assert.True(test.WaitFor(() => Battle.Instance != null, 10));
 			Assert.Equal(-1, Battle.GameId);
+			Assert.Equal(Battle.BattleType.Legacy, Battle.Type);
 			Assert.NotNull(Battle.Instance.GetComponent<Bot>());
 			for (int round = 1; Planning(test) && Battle.Instance.CurrentPhase != Battle.Phase.GameEnd; round++)
 			{
@@ -208,6 +210,14 @@ public class BattleTests
 			ship.Scans = ship.Airstrikes = 1;
 			foreach (string stat in new[] { "Laser", "HullIntegrity" })
 				rival.Send("4", "target", "ship", "id", rival.ShipId, "name", stat, "value", stat == "Laser" ? "20" : "100");
+			// against the AI, our disruptor on the lasers it wants (its only weapon) makes it fire another the next round
+			test.Do("click legacyButton", "wait 1", "click hardAi", "click aiBar/AI");
+			Assert.True(Planning(test));
+			Hostile.ShipData.Cannon = Hostile.ShipData.Missile = 0;
+			test.Do("click Abilities/disruptor", "wait 1", "click DisruptorPopup/laserToggle", "click DisruptorPopup/OkButton", "wait 1", "click Planning/Play");
+			Assert.True(Planning(test));
+			Assert.NotEqual(Battle_Ship.Weapon.Laser, Hostile.NextAttack);
+			test.Do("click withdrawButton", "wait 1", "click Withdraw/OkButton", "wait 1");
 			Meet(test, Blob(100), rival);
 			test.Do("click Abilities/scan", "wait 1", "click ScanPopup/okButton", "wait 1",
 				"click Abilities/airstrike", "wait 1", "click AirstrikePopup/cannonToggle", "click AirstrikePopup/OkButton", "wait 1",

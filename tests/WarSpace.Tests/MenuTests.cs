@@ -10,12 +10,12 @@ public class MenuTests
 	// The slot purchase with Eonars that frees slot 1 for a new ship
 	internal static readonly string[] FreeSlot = { "click ShipsToggle", "click \"Slots1/Button - Purchase Slot\"", "click eonarsBuy", "click PurchaseSuccess/OkButton" };
 
-	/// <summary>The program started again for the same player (after its pending requests are answered).</summary>
-	internal static void Restart(TestGame test, string user = null, string password = "pw")
+	/// <summary>The program started again (after its pending requests are answered), as the player of the last login.</summary>
+	internal static void Restart(TestGame test)
 	{
 		test.WaitFor(() => Interop.Instance.PendingRequests == 0);
 		test.Do("quit");
-		test.Started = test.Game.Start(new Settings { Port = TestGame.Server.Port, User = user ?? test.User, Password = password, SaveFolder = test.SaveFolder });
+		test.Started = test.Game.Start(new Settings { Port = TestGame.Server.Port, SaveFolder = test.SaveFolder });
 	}
 
 	/// <summary>A raw client logged in as an existing player: that player from elsewhere.</summary>
@@ -115,6 +115,7 @@ public class MenuTests
 			Assert.Equal("Empty Slot", MenuUI.Instance.ShipSlots.Slots[1].transform.Find("Label - Ship Name").GetComponent<UILabel>().text);
 			Restart(test);
 			Assert.Equal(2, Player.Local.ShipyardSlots);
+			Assert.Equal(0, Player.Local.Salvage);
 		}
 	}
 
@@ -147,7 +148,9 @@ public class MenuTests
 			Assert.Equal(1, ship.Scans);
 			Assert.True(Player.Local.Salvage < salvage - 15);
 			int shield = ship.Shield;
+			salvage = Player.Local.Salvage;
 			Restart(test);
+			Assert.Equal(salvage, Player.Local.Salvage);
 			Assert.Equal(shield, Player.Local.Ships[0].Shield);
 			Assert.Equal(1, Player.Local.Ships[0].Scans);
 		}
@@ -163,9 +166,11 @@ public class MenuTests
 			Assert.True(test.WaitFor(() => MenuUI.Instance.GenericPrompt.Title.text == "Success"));
 			test.Do("wait 1", "click GenericPrompt/OkButton", "click SettingsToggle", "click Settings/rename", "type RenamePlayer/rename " + name, "click RenamePlayer/ok");
 			Assert.True(test.WaitFor(() => Player.Local.Username == name));
-			test.Do("wait 1", "click GenericPrompt/OkButton", "click Settings/password", "type Password/confirm pw2", "type Password/newPassword pw2", "click Password/OkButton");
+			Restart(test);
+			Assert.Contains("Logged in as " + name, test.Started);
+			test.Do("click SettingsToggle", "click Settings/password", "type Password/confirm pw2", "type Password/newPassword pw2", "click Password/OkButton");
 			Assert.True(test.WaitFor(() => MenuUI.Instance.GenericPrompt.Detail.text == "Password succesfully changed."));
-			Restart(test, name, "pw2");
+			Restart(test);
 			Assert.Contains("Logged in as " + name, test.Started);
 			Assert.Equal("Falcon", Player.Local.Ships[0].Name);
 		}
@@ -246,6 +251,7 @@ public class MenuTests
 		using (TestGame test = new TestGame())
 		using (RawClient rival = new RawClient())
 		{
+			Battle.Type = Battle.BattleType.StarLeague;	// as after a Star League game
 			test.Do("click challenge", "type opponentNameInput " + rival.User);
 			Assert.True(test.WaitFor(() => TestGame.Active("challengeWait") != null));
 			RawClient.Reply incoming = rival.Send("7", "shipId", rival.ShipId);
@@ -253,6 +259,7 @@ public class MenuTests
 			Assert.Equal(3, rival.Send("13", "cid", incoming.Data["cid"], "accept", "1").Code);
 			Assert.True(test.WaitFor(() => Application.loadedLevelName == "battle_template"));
 			Assert.True(Battle.IsChallenge);
+			Assert.Equal(Battle.BattleType.Legacy, Battle.Type);
 			Assert.Equal(rival.User, Battle.HostilePlayerData.Username);
 		}
 	}
