@@ -35,7 +35,6 @@ namespace GameServer
 		public void Start()
 		{
 			listener = new TcpListener(IPAddress.Loopback, Port);
-			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			var l = listener;
@@ -401,7 +400,8 @@ namespace GameServer
 				r.State[side] = S(I(p, "state"));
 				if (r.State.All(x => x != null) && r.State.Any(x => x != "0")) { Finish(g); return Ok(Ends(g, r, g.A[side])); }
 			}
-			if (f == 0 || f == 6) return Ok(r.Plan.All(x => x != null) ? new D { { "pid1", S(g.A[0].P.Id) }, { "pid2", S(g.A[1].P.Id) }, { "ship1", r.Plan[0] }, { "ship2", r.Plan[1] } } : new D());
+			var b = r.State.All(x => x != null) ? r.Blob : r.Plan;	// a finished round's ships as its combat left them (asked on a resume)
+			if (f == 0 || f == 6) return Ok(r.Plan.All(x => x != null) ? new D { { "pid1", S(g.A[0].P.Id) }, { "pid2", S(g.A[1].P.Id) }, { "ship1", b[0] }, { "ship2", b[1] } } : new D());
 			return Ok(r.State.All(x => x != null) ? Ends(g, r, g.A[side]) : new D());
 		}
 
@@ -523,10 +523,12 @@ namespace GameServer
 			for (int i = 0; resume && i < g.Rounds.Count; i++)
 			{
 				var r = g.Rounds[i];
+				var next = i + 1 < g.Rounds.Count ? g.Rounds[i + 1].Plan : new string[2];
 				var rd = new D();
 				for (int s = 0; s < 2; s++)
 				{
-					if (r.Plan[s] != null) rd["ship" + (s + 1)] = r.Plan[s];
+					// a side's last ship is the one its last finished round's combat left (the earlier rounds keep their plans for the combat log)
+					if (r.Plan[s] != null) rd["ship" + (s + 1)] = r.State.All(x => x != null) && next[s] == null ? r.Blob[s] : r.Plan[s];
 					if (r.State[s] != null) rd["ship" + (s + 1) + "EndState"] = r.State[s];
 				}
 				d["round_" + i] = rd;

@@ -98,22 +98,35 @@ public class BattleTests
 		{
 			int gid = Battle.GameId;
 			float salvage = Player.Local.Salvage;
-			test.Do("click Laser", "click Shield", "click Planning/Play", "wait 3");
-			Assert.Equal(Battle.Phase.PlanningAwaitOpponent, Battle.Instance.CurrentPhase);
-			// the game's orders have gone to the server; leave for the menus, and matchmaking brings the game back
-			test.Do("click withdrawButton", "wait 1", "click Withdraw/menus", "click Withdraw/OkButton", "wait 1");
-			Assert.Equal("menus", Application.loadedLevelName);
-			test.Do("click legacyButton");
-			Assert.True(test.WaitFor(() => Battle.Instance != null && Battle.Instance.CurrentPhase != Battle.Phase.None, 10));
-			Assert.True(Battle.ResumedFlag);
-			Assert.Equal(gid, Battle.GameId);
-			Assert.Equal(1, Battle.Round);
-			Assert.Equal(Battle.Phase.PlanningAwaitOpponent, Battle.Instance.CurrentPhase);
+			// round 1 is played; the rival's ship ends it as the game's combat left it
+			test.Do("click Missile", "click Shield", "click Planning/Play", "wait 3");
+			rival.Send("6", "gid", gid, "round", 1, "data", Blob(6, Battle_Ship.Weapon.Cannon));
+			Assert.True(test.WaitFor(() => Battle.Instance.CurrentPhase == Battle.Phase.CombatAwaitOpponent, 60));
+			float local = Local.HullIntegrity, hostile = Hostile.HullIntegrity;
+			Assert.True(local < 6 && hostile < 6);
+			rival.Send("2", "gid", gid, "round", 1, "data", Blob(hostile), "state", 0);
+			Assert.True(Planning(test));
+			// leave for the menus in round 2's planning, and again once its orders have gone to the server: matchmaking
+			// brings the game back each time with round 1's damage
+			foreach (var phase in new[] { Battle.Phase.Planning, Battle.Phase.PlanningAwaitOpponent })
+			{
+				if (phase == Battle.Phase.PlanningAwaitOpponent) test.Do("click Laser", "click Shield", "click Planning/Play", "wait 3");
+				Assert.Equal(phase, Battle.Instance.CurrentPhase);
+				test.Do("click withdrawButton", "wait 1", "click Withdraw/menus", "click Withdraw/OkButton", "wait 1");
+				Assert.Equal("menus", Application.loadedLevelName);
+				test.Do("click legacyButton");
+				Assert.True(test.WaitFor(() => Battle.Instance != null && Battle.Instance.CurrentPhase == phase, 10));
+				Assert.True(Battle.ResumedFlag);
+				Assert.Equal(gid, Battle.GameId);
+				Assert.Equal(2, Battle.Round);
+				Assert.Equal(local, Local.HullIntegrity);
+				Assert.Equal(hostile, Hostile.HullIntegrity);
+			}
 			// the rival's orders meet the game's (kept by the server); after the combat the game waits for the rival's end state
-			var sync = rival.Send("6", "gid", gid, "round", 1, "data", Blob(6)).Data;
+			var sync = rival.Send("6", "gid", gid, "round", 2, "data", Blob(hostile)).Data;
 			Assert.Equal(Battle_Ship.Defence.Shield, Battle_Ship.Deserialize(Convert.FromBase64String((string)sync["ship2"]), null).NextDefence);
 			Assert.True(test.WaitFor(() => Battle.Instance.CurrentPhase == Battle.Phase.CombatAwaitOpponent, 60));
-			rival.Send("2", "gid", gid, "round", 1, "data", Blob(6), "state", 1);	// destroyed
+			rival.Send("2", "gid", gid, "round", 2, "data", Blob(hostile), "state", 1);	// destroyed
 			Assert.True(test.WaitFor(() => UI.GameEnd.gameObject.activeInHierarchy, 90));
 			Assert.Equal("Victory", UI.GameEnd.gameOutcome.text);
 			Assert.Equal("Enemy Destroyed!", UI.GameEnd.gameOutcomeMinor.text);
