@@ -5,6 +5,7 @@
 //   "Type & Type.. Name:Type"    what is made beside every such component: components, and children by name
 //   "path>/target[:Method]"      a click on path (a button) opens target, or sends it Method
 //   "path~/target:Type.field"    the text of the input at path goes on each change into that field (NGUI's PropertyBinding)
+//   "path~/target:Method"        each change of the input at path sends target Method
 //   "Type.field=spec", "/path.field=spec", "/path:Type.field=spec"   what a field (or property) gets; an unset reference
 //                                of the game's classes gets the child of the field's name, the table's only object of
 //                                its class, or else a new child (inactive for the game's classes), unless the spec says:
@@ -265,6 +266,8 @@ class Builder
 		{
 			string[] parts = line.Split('~', ':');
 			UIInput input = (UIInput)Ref(parts[0], typeof(UIInput));
+			GameObject receiver = At(parts[1], false);
+			if (!parts[2].Contains(".")) { EventDelegate.Add(input.onChange, () => receiver.SendMessage(parts[2])); return; }
 			Component bound = (Component)Ref(parts[1], TypeOf(parts[2].Split('.')[0]));
 			FieldInfo field = bound.GetType().GetField(parts[2].Split('.')[1]);
 			EventDelegate.Add(input.onChange, () => field.SetValue(bound, input.value));

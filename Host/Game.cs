@@ -197,18 +197,20 @@ public class Game
 		Frame();
 	}
 
-	// An active object by its full path, or by the end of its path when that is unique
+	// An active object by its full path, or by the end of its path when that is unique; "path#N": the N-th of the objects it names
 	GameObject Find(string path)
 	{
+		int n = 0, hash = path.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n)) path = path.Substring(0, hash);
 		List<Transform> found = new List<Transform>();
 		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
 		{
 			string full = PathOf(t);
-			if (full == path) return t.gameObject;
-			if (full.EndsWith("/" + path)) found.Add(t);
+			if (full == path && n == 0) return t.gameObject;
+			if (full == path || full.EndsWith("/" + path)) found.Add(t);
 		}
-		if (found.Count == 1) return found[0].gameObject;
-		Console.WriteLine(found.Count == 0 ? "No active object at " + path + "." : "Which " + path + "? " + string.Join(", ", found.Select(PathOf)));
+		if (found.Count == 1 && n == 0 || n >= 1 && n <= found.Count) return found[Math.Max(n, 1) - 1].gameObject;
+		Console.WriteLine(found.Count == 0 ? "No active object at " + path + "." : "Which " + path + "? " + string.Join(", ", found.Select((t, i) => PathOf(t) + "#" + (i + 1))));
 		return null;
 	}
 

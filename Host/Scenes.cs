@@ -78,7 +78,9 @@ static class Scenes
 
 	static readonly string[] Menus = new[] {
 		"UI/Menus: MenuUI AudioSource", "UI/Menus/Sidebar: MenuUI_Sidebar", "UI/Menus/BottomBar: MenuUI_BottomBar",
-		"-UI/Menus/Play: MenuUI_Play", "-UI/Menus/Play/MatchmakingWait: MenuUI_MatchmakingWait", "UI/Menus/Play/Tutorial: MenuUI_TutorialPage",
+		"-UI/Menus/Play: MenuUI_Play", "-UI/Menus/Play/MatchmakingWait: MenuUI_MatchmakingWait", "UI/Menus/Play/gameStartPage/Tutorial: MenuUI_TutorialPage",
+		"UI/Menus/Play/gameStartPage/legacyButton: UIButton", "UI/Menus/Play/gameStartPage/starLeagueButton: UIButton",
+		"MenuUI_Play.legacyButton=/UI/Menus/Play/gameStartPage/legacyButton", "MenuUI_Play.starLeagueButton=/UI/Menus/Play/gameStartPage/starLeagueButton",
 		"-UI/Menus/Ships: MenuUI_Ships", "-UI/Menus/Ships/ShipSlots: MenuUI_ShipSlots", "-UI/Menus/Ships/ShipView: MenuUI_ShipInfo",
 		"UI/Menus/Ships/ShipView/Defences: MenuUI_ShipUpgrades_Defences", "UI/Menus/Ships/ShipView/Abilities: MenuUI_ShipUpgrades_Abilities",
 		"-UI/Menus/Ships/PurchaseView: MenuUI_PurchaseView", "-UI/Menus/Stats: MenuUI_Stats", "-UI/Menus/Stats/leaguePage: MenuUI_Stats_Leagues",
@@ -103,9 +105,9 @@ static class Scenes
 		"/UI/Menus/Popups/Challenge:MenuUI_Popup.CancelButton=/UI/Menus/Popups/Challenge/cancelButton",
 		"/UI/Menus/Popups/RenamePlayer:MenuUI_Popup.CancelButton=/UI/Menus/Popups/RenamePlayer/cancel",
 		"/UI/Menus/Popups/ShipyardSlot:MenuUI_Popup.CancelButton=/UI/Menus/Popups/ShipyardSlot/cancel",
-		"ClickBot.arena=-", "ClickBot.ExclusionList=/UI/Menus/Sidebar/logoutButton", "MenuUI_ShipSlots.PurchaseShipyardSlotPopup=/UI/Menus/Popups/ShipyardSlot",
+		"ClickBot.arena=-", "ClickBot.ExclusionList=/UI/Menus/Sidebar/logoutButton,/UI/Menus/Play/gameStartPage/Tutorial/startTutorialButton", "MenuUI_ShipSlots.PurchaseShipyardSlotPopup=/UI/Menus/Popups/ShipyardSlot",
 		// the scene's clicks that open popups and call the matchmaking's AI button
-		"UI/Menus/Play/challenge>/UI/Menus/Popups/Challenge", "UI/Menus/Play/MatchmakingWait/aiBar/AI>/UI/Menus/Play/MatchmakingWait:OnAiClick",
+		"UI/Menus/Play/gameStartPage/challenge>/UI/Menus/Popups/Challenge", "UI/Menus/Play/MatchmakingWait/aiBar/AI>/UI/Menus/Play/MatchmakingWait:OnAiClick",
 		"UI/Menus/Ships/ShipView/rename>/UI/Menus/Popups/RenameShip", "UI/Menus/Settings/rename>/UI/Menus/Popups/RenamePlayer",
 		"UI/Menus/Settings/password>/UI/Menus/Popups/Password", "UI/Menus/BottomBar/motd>/UI/Menus/BottomBar:SyncMotd", "UI/Menus/Popups/Password/confirm: UIInput",
 		"/UI/Menus/Popups/Password/confirm~/UI/Menus/Popups/Password:MenuUI_Password.expectedPassword",
@@ -117,11 +119,19 @@ static class Scenes
 		.Concat(new[] { "PlayToggle", "ShipsToggle", "StatsToggle", "SettingsToggle", "InfoToggle" }.Select(t => "/UI/Menus/Sidebar/" + t + ".group=1"))
 		.Concat(new[] { "leagueToggle", "achievementsToggle", "historyToggle", "starLeagueToggle" }.Select(t => "/UI/Menus/Stats/" + t + ".group=3"))
 		.Concat(new[] { "allTime", "week", "day" }.Select(t => "/UI/Menus/Stats/leaguePage/" + t + ".group=6"))
+		.Concat(new[] { "playerPoints", "playerRating" }.Select(t => "/UI/Menus/Stats/leaguePage/" + t + ".group=11"))
+		.Concat(new[] { "shipPoints", "shipRating" }.Select(t => "/UI/Menus/Stats/leaguePage/" + t + ".group=12"))
 		.Concat(new[] { "easyAi", "mediumAi", "hardAi" }.Select(t => "/UI/Menus/Play/MatchmakingWait/" + t + ".group=4"))
 		.Concat(Enumerable.Range(0, 3).Select(i => "/UI/Menus/Info/categoryToggles" + i + ".group=5"))
 		.Concat(new[] { "/UI/Menus/Stats/starLeagueToggle.value=true", "/UI/Menus/Play/MatchmakingWait/mediumAi.value=true", "/UI/Menus/Info/categoryToggles0.value=true",
 			"/UI/Menus/Stats/leaguePage/allTime.value=true" })
 		.Concat(Enumerable.Range(1, 4).Select(i => "/UI/Menus/Guides/Guides" + i + ".GuidePageId=" + i))
+		// the challenge popup's two halves, each with what the code shows in it; the name input's changes call OnInputChange
+		.Concat(new[] { "challengeBegin/opponentNameInput: UIInput", "challengeBegin/challengeButton: UIButton", "challengeWait/majorResult: UILabel",
+			"challengeWait/minorResult: UILabel", "challengeWait/cancelWaitButton: UIButton" }.SelectMany(l => new[] { "UI/Menus/Popups/Challenge/" + l,
+			"MenuUI_ChallengePopup." + l.Split('/', ':')[1] + "=/UI/Menus/Popups/Challenge/" + l.Split(':')[0] }))
+		.Concat(new[] { "MenuUI_ChallengePopup.cancelWaitLabel=/UI/Menus/Popups/Challenge/challengeWait/cancelWaitButton/Label",
+			"/UI/Menus/Popups/Challenge/challengeBegin/opponentNameInput~/UI/Menus/Popups/Challenge:OnInputChange" })
 		// the shipyard slots and the ability rows, whose children the code finds by name
 		.Concat(Enumerable.Range(0, 3).SelectMany(i => new[] { ": UIButton", "/Button - Purchase Ship: UIButton", "/Button - Purchase Slot: UIButton",
 			"/Label - Ship Name: UILabel", "/Icon - Slot State: UISprite", "/Icon - In Battle: UISprite", "/Select: UIToggle ToggleExtender",
