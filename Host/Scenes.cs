@@ -68,10 +68,10 @@ static class Scenes
 	// A 3d camera for the ships and obstacles
 	static readonly string[] Camera3d = { "Camera: Camera Battle_Camera 0,900,-1200", "/Camera:Camera.cullingMask=Default|Ship|Defense|ObstacleAsteroid|ObstacleGasCloud|ObstacleNebula" };
 
-	// A popup: the screen's class with MenuUI_Popup beside, inactive
+	// A popup: MenuUI_Popup, then the screen's class (a popup that waits its turn hides before its screen runs), inactive
 	static IEnumerable<string> Popups(string parent, params string[] popups)
 	{
-		return popups.Select(p => "-" + parent + "/" + p.Split(':')[0] + ": " + p.Split(':')[1] + " MenuUI_Popup");
+		return popups.Select(p => "-" + parent + "/" + p.Split(':')[0] + ": MenuUI_Popup " + p.Split(':')[1]);
 	}
 
 	static readonly string[] Abilities = { "deepScans", "airstrikes", "defenseRegen", "microJumps", "disruptors", "repairBots", "defenseRegenPercent", "repairBotsPercent" };
@@ -105,6 +105,8 @@ static class Scenes
 		"/UI/Menus/Popups/Challenge:MenuUI_Popup.CancelButton=/UI/Menus/Popups/Challenge/cancelButton",
 		"/UI/Menus/Popups/RenamePlayer:MenuUI_Popup.CancelButton=/UI/Menus/Popups/RenamePlayer/cancel",
 		"/UI/Menus/Popups/ShipyardSlot:MenuUI_Popup.CancelButton=/UI/Menus/Popups/ShipyardSlot/cancel",
+		// the buttons those MenuUI_Popup fields take, made before it is filled (it comes before its screen)
+		"UI/Menus/Popups/Challenge/cancelButton: UIButton", "UI/Menus/Popups/RenamePlayer/cancel: UIButton", "UI/Menus/Popups/ShipyardSlot/cancel: UIButton",
 		"ClickBot.arena=-", "ClickBot.ExclusionList=/UI/Menus/Sidebar/logoutButton,/UI/Menus/Play/gameStartPage/Tutorial/startTutorialButton", "MenuUI_ShipSlots.PurchaseShipyardSlotPopup=/UI/Menus/Popups/ShipyardSlot",
 		// the scene's clicks that open popups and call the matchmaking's AI button
 		"UI/Menus/Play/gameStartPage/challenge>/UI/Menus/Popups/Challenge", "UI/Menus/Play/MatchmakingWait/aiBar/AI>/UI/Menus/Play/MatchmakingWait:OnAiClick",
@@ -155,6 +157,7 @@ static class Scenes
 		"/UI/Battle/Popups/VersionMismatch:MenuUI_Popup.OkButton=/UI/Battle/Popups/VersionMismatch/button",
 		"/UI/Battle/Popups/ScanPopup:MenuUI_Popup.OkButton=/UI/Battle/Popups/ScanPopup/okButton",
 		"/UI/Battle/Popups/ScanPopup:MenuUI_Popup.CancelButton=/UI/Battle/Popups/ScanPopup/cancelButton",
+		"UI/Battle/Popups/VersionMismatch/button: UIButton", "UI/Battle/Popups/ScanPopup/okButton: UIButton", "UI/Battle/Popups/ScanPopup/cancelButton: UIButton",
 	}.Concat(Popups("UI/Battle/Popups", "Withdraw:BattleUI_WithdrawPopup", "ScanPopup:BattleUI_ScanPopup", "AirstrikePopup:BattleUI_AirstrikePopup",
 		"DisruptorPopup:BattleUI_DisruptorPopup", "LoggedInElsewhere:MenuUI_LoggedInElsewhere", "ConnectionLostPopup:MenuUI_ConnectionLostPopup", "VersionMismatch:MenuUI_Version",
 		"Asteroids:BattleUI_DisableablePopup", "GasCloud:BattleUI_DisableablePopup", "Nebula:BattleUI_DisableablePopup"))

@@ -21,11 +21,8 @@ public class MenuUI_Popup : MonoBehaviour
 	public event Action OnPopupClosing;
 	public event Action OnPopupClosed;
 
-	bool started;
-
 	void Start()
 	{
-		started = true;
 		if (OkButton != null)
 			EventDelegate.Add(OkButton.onClick, OnOkClick);
 		if (CancelButton != null)
@@ -34,9 +31,9 @@ public class MenuUI_Popup : MonoBehaviour
 
 	void OnEnable()
 	{
-		// the first activation is the one that starts the popup: popups that hide themselves in Start must not take the screen
-		if (started)
-			Open();
+		// at once, before the screen's components beside run (they come after this one): a popup that waits its turn runs
+		// nothing of its screen; one that hides itself in Start gives the screen back in OnDisable
+		Open();
 	}
 
 	void Update()

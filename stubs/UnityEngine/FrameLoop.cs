@@ -160,6 +160,13 @@ namespace UnityEngine
 				Call( b, "OnDisable" );
 			}
 			foreach( Transform child in go.transform.children.ToArray() ) Kill( child.gameObject );
+			foreach( Component c in go.components.ToArray() )	// every component is still there for the others' OnDestroy
+			{
+				MonoBehaviour b = c as MonoBehaviour;
+				if( b == null || !b.awoken ) continue;
+				b.awoken = false;
+				Call( b, "OnDestroy" );
+			}
 			foreach( Component c in go.components.ToArray() ) KillComponent( c );
 			go.destroyed = true;
 			if( go.transform.parent != null ) go.transform.parent.children.Remove( go.transform );

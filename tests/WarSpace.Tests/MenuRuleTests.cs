@@ -1,4 +1,5 @@
 // The rules and error paths the menu jobs rest on: the popup queue, refusals, billing, challenges and matchmaking.
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -8,12 +9,35 @@ public class MenuRuleTests
 	public void OnePopupAtATimeTheLoggedInElsewherePopupWaitsItsTurn()
 	{
 		using (TestGame test = new TestGame())
+		using (RawClient rival = new RawClient())
 		{
 			test.Do("click SettingsToggle", "click Settings/rename");
+			// two games won while the popup is open (the rival withdraws); their results wait behind it, unseen and uncredited
+			for (int i = 0; i < 2; i++)
+			{
+				rival.Send("14", "shipId", rival.ShipId);
+				Request match = Interop.Instance.SendRequest(new Dictionary<string, object> { { "f", "14" }, { "shipId", Player.Local.Ships[0].Id.ToString() } }, Interop.OperationCodes.Runtime);
+				Assert.True(MenuTests.Until(test, () => match.Response != null));
+				rival.Send("10", "sid", rival.ShipId);
+			}
+			float salvage = Player.Local.Salvage;
+			MenuUI_OldGame oldGame = MenuUI.Instance.BottomBar.oldBattle;
+			MenuUI.Instance.BottomBar.ConsumeGameResults();
+			Assert.True(MenuTests.Until(test, () => MenuUI_Popup.PopupQueue.Count > 0));
+			test.Do("wait 1");
+			Assert.Equal(salvage, Player.Local.Salvage);
 			using (MenuTests.As(test.User))
-				Assert.True(MenuTests.Until(test, () => MenuUI_Popup.PopupQueue.Count > 0));
+				Assert.True(MenuTests.Until(test, () => MenuUI_Popup.PopupQueue.Count > 1));
+			Assert.Null(TestGame.Active("OldGame"));
 			Assert.Null(TestGame.Active("LoggedInElsewhere"));
 			test.Do("click RenamePlayer/cancel");
+			Assert.Equal("Ok 1/2", oldGame.okButtonLabel.text);
+			Assert.Equal(salvage + 100, Player.Local.Salvage);
+			test.Do("click OldGame/okButton");
+			Assert.Equal("Ok 2/2", oldGame.okButtonLabel.text);
+			Assert.Equal(salvage + 200, Player.Local.Salvage);
+			Assert.Null(TestGame.Active("LoggedInElsewhere"));
+			test.Do("click OldGame/okButton");
 			Assert.NotNull(TestGame.Active("LoggedInElsewhere"));
 			Assert.Contains("The game quit.", test.Do("click LoggedInElsewhere/OkButton"));
 		}
