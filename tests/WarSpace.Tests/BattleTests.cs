@@ -231,6 +231,7 @@ public class BattleTests
 			Assert.True(Planning(test));
 			Assert.NotEqual(Battle_Ship.Weapon.Laser, Hostile.NextAttack);
 			test.Do("click withdrawButton", "wait 1", "click Withdraw/OkButton", "wait 1");
+			int[] regenerations = { ship.DReg - 1, ship.Rbots - 1 };
 			Meet(test, Blob(100), rival);
 			test.Do("click Abilities/scan", "wait 1", "click ScanPopup/okButton", "wait 1",
 				"click Abilities/airstrike", "wait 1", "click AirstrikePopup/cannonToggle", "click AirstrikePopup/OkButton", "wait 1",
@@ -257,7 +258,7 @@ public class BattleTests
 			Assert.Equal(Battle_Ship.Weapon.Cannon, Local.NextAttack);
 			Assert.Contains(UI.combatLog.ShipMessages, m => m.Text.Contains("deep scanned us"));
 			// defence regeneration and repair bots restored part of the shields and hull the lasers took
-			Assert.Equal(new[] { 14, 14 }, new[] { ship.DReg, ship.Rbots });
+			Assert.Equal(regenerations, new[] { ship.DReg, ship.Rbots });
 			Assert.Contains(UI.combatLog.ShipMessages, m => m.Text.Contains("restored 2% power to our shields"));
 			Assert.Contains(UI.combatLog.ShipMessages, m => m.Text.Contains("repaired " + ((ship.HullIntegrity + ship.HullBonus) * 0.02f).ToString("0.0")));
 			Assert.False(UI.Abilities.disruptor.isEnabled || UI.Abilities.microJump.isEnabled || Local.CanAirstrike);	// recharging, spent
