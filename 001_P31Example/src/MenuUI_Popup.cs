@@ -36,12 +36,6 @@ public class MenuUI_Popup : MonoBehaviour
 		Open();
 	}
 
-	void Update()
-	{
-		if (Current != this)
-			Open();
-	}
-
 	void OnDisable()
 	{
 		if (Current == this)
