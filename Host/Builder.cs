@@ -266,8 +266,12 @@ class Builder
 		{
 			string[] parts = line.Split('~', ':');
 			UIInput input = (UIInput)Ref(parts[0], typeof(UIInput));
-			GameObject receiver = At(parts[1], false);
-			if (!parts[2].Contains(".")) { EventDelegate.Add(input.onChange, () => receiver.SendMessage(parts[2])); return; }
+			if (!parts[2].Contains("."))
+			{
+				GameObject receiver = At(parts[1], false);
+				EventDelegate.Add(input.onChange, () => receiver.SendMessage(parts[2]));
+				return;
+			}
 			Component bound = (Component)Ref(parts[1], TypeOf(parts[2].Split('.')[0]));
 			FieldInfo field = bound.GetType().GetField(parts[2].Split('.')[1]);
 			EventDelegate.Add(input.onChange, () => field.SetValue(bound, input.value));
