@@ -74,6 +74,20 @@ static class Scenes
 		return popups.Select(p => "-" + parent + "/" + p.Split(':')[0] + ": MenuUI_Popup " + p.Split(':')[1]);
 	}
 
+	// Objects inside their containers under a parent, each also set in the class's field of its name
+	static IEnumerable<string> Inside(string parent, string type, params string[] objects)
+	{
+		return objects.SelectMany(o => new[] { parent + "/" + o, type + "." + o.Split(':')[0].Split('/').Last() + "=/" + parent + "/" + o.Split(':')[0] });
+	}
+
+	// The in-progress read-out: each side's and the outcome's icon and labels, and the range, inside their containers
+	static IEnumerable<string> InProgress(string p)
+	{
+		return new[] { "-" + p + ": BattleUI_InProgress2" }.Concat(Inside(p, "BattleUI_InProgress2", new[] { "local", "hostile", "outcome" }.SelectMany(c => new[] {
+			c + "Container/" + c + "Icon: UISprite", c + "Container/" + c + "Action: UILabel", c + "Container/" + c + "Type: UILabel" })
+			.Concat(new[] { "rangeContainer/rangeLabel: UILabel", "rangeContainer/rangeSlider: UISlider" }).ToArray()));
+	}
+
 	static readonly string[] Abilities = { "deepScans", "airstrikes", "defenseRegen", "microJumps", "disruptors", "repairBots", "defenseRegenPercent", "repairBotsPercent" };
 
 	static readonly string[] Menus = new[] {
@@ -99,7 +113,7 @@ static class Scenes
 		"MenuUI_GameInformation.information=[3]", "MenuUI_PurchaseShipyardSlot.purchase3dCamera=+Camera UIViewport",
 		"/UI/Menus/Popups/ShipyardSlot/purchase3dCamera:Camera.cullingMask=3d NGUI", "MenuUI_PurchaseView.eliteBundlePopup=+MenuUI_EliteShipBundle",
 		"/UI/Menus/Popups/eliteBundlePopup:MenuUI_Popup.OkButton=/UI/Menus/Popups/eliteBundlePopup/purchaseButton",
-		"MenuUI_BottomBar.ChallengePopup=/UI/Menus/Popups/Challenge", "MenuUI_Play.withdrawPopup=/UI/Menus/Popups/Withdraw",
+		"MenuUI_BottomBar.ChallengePopup=/UI/Menus/Popups/Challenge", "MenuUI_BottomBar.getSalvagePopup=/UI/Menus/Popups/GetEonars", "MenuUI_Play.withdrawPopup=/UI/Menus/Popups/Withdraw",
 		"MenuUI_ConnectionLostPopup.thisPopup=self", "MenuUI_Sidebar.PlayToggle=+ToggleExtender", "MenuUI_Sidebar.ShipsToggle=+ToggleExtender",
 		"MenuUI_Sidebar.StatsToggle=+ToggleExtender", "MenuUI_Sidebar.SettingsToggle=+ToggleExtender", "MenuUI_Sidebar.InfoToggle=+ToggleExtender",
 		"/UI/Menus/Popups/Challenge:MenuUI_Popup.CancelButton=/UI/Menus/Popups/Challenge/cancelButton",
@@ -129,9 +143,10 @@ static class Scenes
 			"/UI/Menus/Stats/leaguePage/allTime.value=true" })
 		.Concat(Enumerable.Range(1, 4).Select(i => "/UI/Menus/Guides/Guides" + i + ".GuidePageId=" + i))
 		// the challenge popup's two halves, each with what the code shows in it; the name input's changes call OnInputChange
-		.Concat(new[] { "challengeBegin/opponentNameInput: UIInput", "challengeBegin/challengeButton: UIButton", "challengeWait/majorResult: UILabel",
-			"challengeWait/minorResult: UILabel", "challengeWait/cancelWaitButton: UIButton" }.SelectMany(l => new[] { "UI/Menus/Popups/Challenge/" + l,
-			"MenuUI_ChallengePopup." + l.Split('/', ':')[1] + "=/UI/Menus/Popups/Challenge/" + l.Split(':')[0] }))
+		.Concat(Inside("UI/Menus/Popups/Challenge", "MenuUI_ChallengePopup", "challengeBegin/opponentNameInput: UIInput", "challengeBegin/challengeButton: UIButton",
+			"challengeWait/majorResult: UILabel", "challengeWait/minorResult: UILabel", "challengeWait/cancelWaitButton: UIButton"))
+		// the league tables inside the containers that the players and ships buttons show
+		.Concat(Inside("UI/Menus/Stats/leaguePage", "MenuUI_Stats_Leagues", "playersContainer/LeagueTable: UIGrid", "shipsContainer/ShipsLeagueTable: UIGrid"))
 		.Concat(new[] { "MenuUI_ChallengePopup.cancelWaitLabel=/UI/Menus/Popups/Challenge/challengeWait/cancelWaitButton/Label",
 			"/UI/Menus/Popups/Challenge/challengeBegin/opponentNameInput~/UI/Menus/Popups/Challenge:OnInputChange" })
 		// the shipyard slots and the ability rows, whose children the code finds by name
@@ -167,12 +182,12 @@ static class Scenes
 		.Concat(new[] { "/UI/Battle/Popups/ConnectionLostPopup.thisPopup=self", "/UI/Battle/Popups/Withdraw/withdraw.group=6", "/UI/Battle/Popups/Withdraw/menus.group=6" })
 		.Concat(new[] { "Laser", "Cannon", "Missile" }.Select(t => "/UI/Battle/Planning/" + t + ".group=7"))
 		.Concat(new[] { "Shield", "Armor", "PointDefence" }.Select(t => "/UI/Battle/Planning/" + t + ".group=8"))
-		.ToArray();
+		.Concat(InProgress("UI/Battle/battleInProgress")).ToArray();
 
 	static readonly string[] TutorialPages = { "1", "2", "3", "4", "5", "6", "7", "8", "9", "9b", "10", "11", "12", "End" };
 
 	static readonly string[] Tutorial = new[] {
-		"UI/Tutorial: Tutorial", "-UI/Tutorial/InProgress: BattleUI_InProgress2", "-MovementArea: Battle_MovementArea",
+		"UI/Tutorial: Tutorial", "-MovementArea: Battle_MovementArea",
 		"Tutorial.LocalShip=/Ships/Local", "Tutorial.HostileShip=/Ships/Hostile", "Tutorial.OrderedPages=" + string.Join(",", TutorialPages.Select(p => "/UI/Tutorial/Page" + p)),
 		"/UI/Tutorial/InProgress.localShip=/Ships/Local", "/UI/Tutorial/InProgress.hostileShip=/Ships/Hostile", "/MovementArea.owningShip=/Ships/Local",
 		"TutorialUI_Page9.animator=/Ships/Local", "TutorialUI_Page9b.camera3d=/Camera", "TutorialUI_Page9b.camera2d=/UI",
@@ -180,7 +195,7 @@ static class Scenes
 	}.Concat(TutorialPages.Select(p => "-UI/Tutorial/Page" + p + ": TutorialUI_Page TutorialUI_Page" + p + " BoxCollider"))
 		.Concat(new[] { "laser", "cannon", "missile" }.Select(t => "/UI/Tutorial/Page5/" + t + ".group=9"))
 		.Concat(new[] { "shield", "armour", "pointDefense" }.Select(t => "/UI/Tutorial/Page6/" + t + ".group=10"))
-		.Concat(Ship("Ships/Local")).Concat(Ship("Ships/Hostile")).Concat(new[] { "Ships/Hostile: 0,0,900" }).ToArray();
+		.Concat(InProgress("UI/Tutorial/InProgress")).Concat(Ship("Ships/Local")).Concat(Ship("Ships/Hostile")).Concat(new[] { "Ships/Hostile: 0,0,900" }).ToArray();
 
 	static bool registered;
 

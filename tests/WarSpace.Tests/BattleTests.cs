@@ -284,7 +284,9 @@ public class BattleTests
 				float local = Local.HullIntegrity, hostile = Hostile.HullIntegrity;
 				test.Do("click Laser", "click Shield", "click Planning/Play", "wait 3");
 				Play(rival, round, Blob(hostile, Battle_Ship.Weapon.Cannon));
-				// the in-progress view: the range, then our lasers' damage as the round computed it
+				// the in-progress view: nothing of the round before, the range, then our lasers' damage as the round computed it
+				Assert.True(test.WaitFor(() => progress.gameObject.activeInHierarchy, 30));
+				Assert.False(progress.localType.gameObject.activeInHierarchy || progress.outcomeType.gameObject.activeInHierarchy);
 				Assert.True(test.WaitFor(() => progress.outcomeContainer.activeInHierarchy && progress.localAction.text == "You attack with:", 30));
 				Assert.Equal(distance, progress.rangeLabel.text);
 				float damage = Hostile.GetComponent<Battle_ShipAnimator>().ShipDamageValue;

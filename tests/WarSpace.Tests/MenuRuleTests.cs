@@ -70,6 +70,8 @@ public class MenuRuleTests
 			test.Do("click ShipsToggle", "click Slots0", "click shieldUpgrade");
 			Assert.NotNull(TestGame.Active("GetEonars"));
 			Assert.Equal(shield, Player.Local.Ships[0].Shield);
+			test.Do("click GetEonars/CancelButton", "click salvageButton");	// the bottom bar's Eonars button: the same popup
+			Assert.Equal("0.0", TestGame.Active("GetEonars").GetComponent<MenuUI_PurchaseSalvage>().balance.text);
 			test.Do("click GetEonars/CancelButton", "click SettingsToggle", "click Settings/rename");
 			MenuUI_RenamePlayer rename = TestGame.Active("RenamePlayer").GetComponent<MenuUI_RenamePlayer>();
 			Assert.False(rename.ok.isEnabled);

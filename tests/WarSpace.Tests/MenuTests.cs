@@ -192,7 +192,9 @@ public class MenuTests
 			Assert.Equal(1, MenuUI.Instance.GameHistory.gamesGrid.transform.childCount);
 			test.Do("click achievementsToggle", "wait 1");
 			Assert.Equal(Achievements.AllAchievements.Count, MenuUI.Instance.Achievements.achievementsGrid.transform.childCount);
-			test.Do("click leagueToggle", "wait 1", "click leaguePage/players", "wait 1");
+			test.Do("click leagueToggle", "wait 1");
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<MenuUI_LeagueRankItem>());	// until players or ships is chosen
+			test.Do("click leaguePage/players", "wait 1");
 			Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<MenuUI_LeagueRankItem>());
 		}
 	}
