@@ -145,10 +145,10 @@ static class Scenes
 		// the challenge popup's two halves, each with what the code shows in it; the name input's changes call OnInputChange
 		.Concat(Inside("UI/Menus/Popups/Challenge", "MenuUI_ChallengePopup", "challengeBegin/opponentNameInput: UIInput", "challengeBegin/challengeButton: UIButton",
 			"challengeWait/majorResult: UILabel", "challengeWait/minorResult: UILabel", "challengeWait/cancelWaitButton: UIButton"))
-		// the league tables inside the containers that the players and ships buttons show
-		.Concat(Inside("UI/Menus/Stats/leaguePage", "MenuUI_Stats_Leagues", "playersContainer/LeagueTable: UIGrid", "shipsContainer/ShipsLeagueTable: UIGrid"))
 		.Concat(new[] { "MenuUI_ChallengePopup.cancelWaitLabel=/UI/Menus/Popups/Challenge/challengeWait/cancelWaitButton/Label",
 			"/UI/Menus/Popups/Challenge/challengeBegin/opponentNameInput~/UI/Menus/Popups/Challenge:OnInputChange" })
+		// the league tables inside the containers that the players and ships buttons show
+		.Concat(Inside("UI/Menus/Stats/leaguePage", "MenuUI_Stats_Leagues", "playersContainer/LeagueTable: UIGrid", "shipsContainer/ShipsLeagueTable: UIGrid"))
 		// the shipyard slots and the ability rows, whose children the code finds by name
 		.Concat(Enumerable.Range(0, 3).SelectMany(i => new[] { ": UIButton", "/Button - Purchase Ship: UIButton", "/Button - Purchase Slot: UIButton",
 			"/Label - Ship Name: UILabel", "/Icon - Slot State: UISprite", "/Icon - In Battle: UISprite", "/Select: UIToggle ToggleExtender",

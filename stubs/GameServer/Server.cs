@@ -400,8 +400,11 @@ namespace GameServer
 				r.State[side] = S(I(p, "state"));
 				if (r.State.All(x => x != null) && r.State.Any(x => x != "0")) { Finish(g); return Ok(Ends(g, r, g.A[side])); }
 			}
-			var b = r.State.All(x => x != null) ? r.Blob : r.Plan;	// a finished round's ships as its combat left them (asked on a resume)
-			if (f == 0 || f == 6) return Ok(r.Plan.All(x => x != null) ? new D { { "pid1", S(g.A[0].P.Id) }, { "pid2", S(g.A[1].P.Id) }, { "ship1", b[0] }, { "ship2", b[1] } } : new D());
+			if (f == 0 || f == 6)
+			{
+				var b = r.State.All(x => x != null) ? r.Blob : r.Plan;	// a finished round's ships as its combat left them (asked on a resume)
+				return Ok(r.Plan.All(x => x != null) ? new D { { "pid1", S(g.A[0].P.Id) }, { "pid2", S(g.A[1].P.Id) }, { "ship1", b[0] }, { "ship2", b[1] } } : new D());
+			}
 			return Ok(r.State.All(x => x != null) ? Ends(g, r, g.A[side]) : new D());
 		}
 
