@@ -22,6 +22,7 @@ static class Program
 			string line = file != null ? file.ReadLine() : Console.ReadLine();
 			if (line == null && file != null)
 			{
+				file.Close();
 				file = null;
 				continue;
 			}
@@ -31,6 +32,8 @@ static class Program
 				Console.WriteLine("> " + line);
 			Console.Write(game.Execute(line));
 		}
+		if (file != null)
+			file.Close();
 		return status;
 	}
 }

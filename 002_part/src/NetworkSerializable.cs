@@ -68,7 +68,7 @@ public class Player
     [ProtoMember(16)]
     public bool[] UsefulBools;
 
-    [ProtoMember(17)]
+    [NonSerialized]
     public Ship[] Ships = new Ship[3];
     [NonSerialized]
     public Dictionary<string, object> AllData = new Dictionary<string, object>();
@@ -206,7 +206,7 @@ public class Player
         }
         set
         {
-            AllData["LastLogin"] = value.ToString();
+            AllData["LastLogin"] = value.HasValue ? value.ToString() : null;
         }
     }
     public DateTime? EBonusExpires
@@ -225,7 +225,7 @@ public class Player
         }
         set
         {
-            AllData["EBonusExpires"] = value.ToString();
+            AllData["EBonusExpires"] = value.HasValue ? value.ToString() : null;
         }
     }
     public int ProfilePicture
@@ -284,7 +284,7 @@ public class Player
         }
         set
         {
-            AllData["Email"] = value.ToString();
+            AllData["Email"] = value;
         }
     }
 
@@ -738,13 +738,13 @@ public class Ship
     {
         get
         {
-            if (AllData.ContainsKey("Commissioned"))
+            if (AllData.ContainsKey("Commissioned") && AllData["Commissioned"] != null)
                 return DateTime.Parse((string)AllData["Commissioned"]);
             return null;
         }
         set
         {
-            AllData["Commissioned"] = value.ToString();
+            AllData["Commissioned"] = value.HasValue ? value.ToString() : null;
         }
     }
     public int SlotIndex
