@@ -576,7 +576,7 @@ public class Battle : MonoBehaviour
         this.OnServerResponse();
         Request.current = null;
 
-        while (LocalShip.GetComponent<Battle_ShipAnimator>().Animating &&
+        while (LocalShip.GetComponent<Battle_ShipAnimator>().Animating ||
                HostileShip.GetComponent<Battle_ShipAnimator>().Animating)
             yield return new WaitForSeconds(0.5f);
 

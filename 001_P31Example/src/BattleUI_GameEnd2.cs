@@ -188,9 +188,9 @@ public class BattleUI_GameEnd2 : MonoBehaviour
 
     IEnumerator Animate()
     {
-        yield return new WaitForSeconds(1);
-
         ProcessGameEnd();
+
+        yield return new WaitForSeconds(1);
 
         ratingBlock.gameObject.SetActive(true);
         ratingValue.gameObject.SetActive(true);

@@ -442,7 +442,7 @@ public class BattleUI_Planning : MonoBehaviour {
     
     float maxHullIntegrity = ship.ShipData.HullIntegrity + ship.ShipData.HullBonus;
     float allowedRegeneration = maxHullIntegrity * (ship.ShipData.RbotsPc * 0.01f);
-    if (ship.HullIntegrity + allowedRegeneration < ship.ShipData.HullIntegrity + ship.ShipData.HullBonus && ship.HealthRegen && ship.ShipData.Rbots > 0) {      
+    if (ship.HullIntegrity < ship.ShipData.HullIntegrity + ship.ShipData.HullBonus && ship.HealthRegen && ship.ShipData.Rbots > 0) {      
       float regeneratedAmount = 0f;
       if (maxHullIntegrity - ship.HullIntegrity >= allowedRegeneration) {
         regeneratedAmount = allowedRegeneration;        

@@ -120,28 +120,28 @@ public class Battle_ShipAnimator : MonoBehaviour
 			if( angle < 180 )
 			{
 				me.ThrusterFrontRight.Play();
-				if( Player.Local.SoundEffects == true ) me.ThrusterFrontRight.GetComponent<AudioSource>().Play();
+				if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterFrontRight.GetComponent<AudioSource>().Play();
 				me.ThrusterRearLeft.Play();
-				if( Player.Local.SoundEffects == true ) me.ThrusterRearLeft.GetComponent<AudioSource>().Play();
+				if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterRearLeft.GetComponent<AudioSource>().Play();
 			}
 			else
 			{
 				me.ThrusterFrontLeft.Play();
-				if( Player.Local.SoundEffects == true ) me.ThrusterFrontLeft.GetComponent<AudioSource>().Play();
+				if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterFrontLeft.GetComponent<AudioSource>().Play();
 				me.ThrusterRearRight.Play();
-				if( Player.Local.SoundEffects == true ) me.ThrusterRearRight.GetComponent<AudioSource>().Play();
+				if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterRearRight.GetComponent<AudioSource>().Play();
 			}
 
 			yield return new WaitForSeconds( 0.5f );
 
 			me.ThrusterFrontLeft.Stop();
-			if( Player.Local.SoundEffects == true ) me.ThrusterFrontLeft.GetComponent<AudioSource>().Stop();
+			if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterFrontLeft.GetComponent<AudioSource>().Stop();
 			me.ThrusterFrontRight.Stop();
-			if( Player.Local.SoundEffects == true ) me.ThrusterFrontRight.GetComponent<AudioSource>().Stop();
+			if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterFrontRight.GetComponent<AudioSource>().Stop();
 			me.ThrusterRearLeft.Stop();
-			if( Player.Local.SoundEffects == true ) me.ThrusterRearLeft.GetComponent<AudioSource>().Stop();
+			if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterRearLeft.GetComponent<AudioSource>().Stop();
 			me.ThrusterRearRight.Stop();
-			if( Player.Local.SoundEffects == true ) me.ThrusterRearRight.GetComponent<AudioSource>().Stop();
+			if( Player.Local != null && Player.Local.SoundEffects == true ) me.ThrusterRearRight.GetComponent<AudioSource>().Stop();
 
 			if( me.PerformsMicroJump == false )
 			{
@@ -149,7 +149,7 @@ public class Battle_ShipAnimator : MonoBehaviour
 				foreach( ParticleSystem ps in me.MainEngines )
 				{
 					ps.Play();
-					if( Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Play();
+					if( Player.Local != null && Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Play();
 				}
 				
 				iTween.MoveTo(
@@ -165,7 +165,7 @@ public class Battle_ShipAnimator : MonoBehaviour
 				foreach( ParticleSystem ps in me.MainEngines )
 				{
 					ps.Stop();
-					if( Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Stop();
+					if( Player.Local != null && Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Stop();
 				}
 			}
 

@@ -104,9 +104,9 @@ public class Battle_Turret : MonoBehaviour
 					else
 					{
 						// Mininaveris work around
-						while( volleyTarget == null || volleyTarget.GetComponent<Battle_Microjump>() != null )
+						while( volleyTarget == null || volleyTarget.transform.parent != Target.transform || volleyTarget.GetComponent<Battle_Microjump>() != null )
 						{
-							volleyTarget = Target.transform.GetChild( UnityEngine.Random.Range(0,Target.transform.childCount-1) ).gameObject;
+							volleyTarget = Target.transform.GetChild( UnityEngine.Random.Range(0,Target.transform.childCount) ).gameObject;
 						}
 					}
 				}
@@ -143,7 +143,7 @@ public class Battle_Turret : MonoBehaviour
 				
 				fireReloadTimer = 8 * (FireReloadTimer + UnityEngine.Random.Range(0.0f,FireReloadTimer * 0.25f));
 
-				if( beam.GetComponent<AudioSource>() != null && Player.Local.SoundEffects == true  ) beam.GetComponent<AudioSource>().Play();
+				if( beam.GetComponent<AudioSource>() != null && Player.Local != null && Player.Local.SoundEffects == true  ) beam.GetComponent<AudioSource>().Play();
 			}
 
 		}
@@ -169,7 +169,7 @@ public class Battle_Turret : MonoBehaviour
 				missile.transform.parent = this.transform;
 				missile.transform.localScale = Vector3.one;
 				
-				if( missile.GetComponent<AudioSource>() != null  && Player.Local.SoundEffects == true ) missile.GetComponent<AudioSource>().Play();
+				if( missile.GetComponent<AudioSource>() != null  && Player.Local != null && Player.Local.SoundEffects == true ) missile.GetComponent<AudioSource>().Play();
 			}
 		}
 		else if( Weapon == Battle_Ship.Weapon.Cannon )
@@ -195,7 +195,7 @@ public class Battle_Turret : MonoBehaviour
 				missile.transform.parent = this.transform;
 				missile.transform.localScale = Vector3.one;
 				
-				if( missile.GetComponent<AudioSource>() != null  && Player.Local.SoundEffects == true ) missile.GetComponent<AudioSource>().Play();
+				if( missile.GetComponent<AudioSource>() != null  && Player.Local != null && Player.Local.SoundEffects == true ) missile.GetComponent<AudioSource>().Play();
 			}
 		}
 	}

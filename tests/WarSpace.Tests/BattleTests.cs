@@ -163,6 +163,22 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AStarLeagueBattleLeftAtOnceFromItsGameEndScreenIsStillCounted()
+	{
+		using (TestGame test = new TestGame())
+		using (RawClient rival = Meet(test, Blob(6), null, "30"))
+		{
+			int played = Player.Local.BattlesPlayed;
+			test.Do("click Laser", "click Shield", "click Planning/Play", "wait 3");
+			Play(rival, 1, Blob(6), 1);
+			Assert.True(test.WaitFor(() => UI.GameEnd2.gameObject.activeInHierarchy, 90));
+			test.Do("wait 0.1", "click nextButton", "wait 1");
+			Assert.Equal("menus", Application.loadedLevelName);
+			Assert.Equal(played + 1, Player.Local.BattlesPlayed);
+		}
+	}
+
+	[Fact]
 	public void AStarLeagueGameAgainstTheServersAiIsResumedAndItsBotPlaysTheAiThroughTheServerToTheEnd()
 	{
 		using (TestGame test = new TestGame())
@@ -227,8 +243,11 @@ public class BattleTests
 			test.Do("click legacyButton", "wait 1", "click hardAi", "click aiBar/AI");
 			Assert.True(Planning(test));
 			Hostile.ShipData.Cannon = Hostile.ShipData.Missile = 0;
+			bool early = false;	// the round ends once both ships have played it out (the hostile waits for our disruptor)
+			Battle.Instance.PhaseChanged += pass => early |= Battle.Instance.CurrentPhase == Battle.Phase.Planning && Hostile.GetComponent<Battle_ShipAnimator>().Animating;
 			test.Do("click Abilities/disruptor", "wait 1", "click DisruptorPopup/laserToggle", "click DisruptorPopup/OkButton", "wait 1", "click Planning/Play");
 			Assert.True(Planning(test));
+			Assert.False(early);
 			Assert.NotEqual(Battle_Ship.Weapon.Laser, Hostile.NextAttack);
 			test.Do("click withdrawButton", "wait 1", "click Withdraw/OkButton", "wait 1");
 			int[] regenerations = { ship.DReg - 1, ship.Rbots - 1 };

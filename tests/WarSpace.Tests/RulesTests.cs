@@ -96,6 +96,24 @@ public class RulesTests
 		}
 	}
 
+	[Fact]
+	public void RepairBotsMendAHullThatLacksLessThanOneRepair()
+	{
+		using (Arena(1000))
+		{
+			Battle_Ship ship = Battle.Instance.LocalShip;
+			ship.ShipData.Rbots = 1;
+			ship.ShipData.RbotsPc = 2;	// a repair restores 2% of the full hull, about 1
+			ship.HealthRegen = true;
+			float full = ship.ShipData.HullIntegrity + ship.ShipData.HullBonus;
+			ship.HullIntegrity = full - 0.5f;
+			BattleUI.Instance.Planning.gameObject.SetActive(false);
+			BattleUI.Instance.Planning.gameObject.SetActive(true);	// the next round's planning
+			Assert.Equal(full, ship.HullIntegrity);
+			Assert.Equal(0, ship.ShipData.Rbots);
+		}
+	}
+
 	[Theory]
 	[InlineData(true, true, 54)]
 	[InlineData(false, false, 52)]
