@@ -72,6 +72,8 @@ public class BattleUI_Arrival : MonoBehaviour {
         hostilePlayerSprite.enabled = true;
         hostilePlayerSprite.gameObject.GetComponent<UITexture>().enabled = false;
         hostilePlayerSprite.gameObject.GetComponent<UITexture>().mainTexture = null;
+        OnReceiveHostilePlayerPicture();
+        OnReceiveLocalPlayerPicture();
     }
 
     private void OnReceiveHostilePlayerPicture () {
@@ -148,7 +150,7 @@ public class BattleUI_Arrival : MonoBehaviour {
         float screenWidth = 720 * ar;
         
         iTween.MoveFrom(localPlayerContainer, iTween.Hash("islocal", true,
-                                          "position", new Vector3 (-screenWidth, localPlayerContainer.transform.position.y, 0),
+                                          "position", new Vector3 (-screenWidth, localPlayerContainer.transform.localPosition.y, 0),
                                           "easetype", iTween.EaseType.linear,
                                           "delay", 1f,
                                           "time", 0.5f
@@ -160,7 +162,7 @@ public class BattleUI_Arrival : MonoBehaviour {
                                           "time", 0.5f
                                           ));
         iTween.MoveFrom(hostilePlayerContainer, iTween.Hash("islocal", true,
-                                          "position", new Vector3 (screenWidth, hostilePlayerContainer.transform.position.y, 0),
+                                          "position", new Vector3 (screenWidth, hostilePlayerContainer.transform.localPosition.y, 0),
                                           "easetype", iTween.EaseType.linear,
                                           "delay", 4f,
                                           "time", 0.5f
@@ -176,14 +178,14 @@ public class BattleUI_Arrival : MonoBehaviour {
         yield return new WaitForSeconds(1f);
         localPlayerAllTime.gameObject.SetActive(true);
         iTween.MoveFrom(localPlayerAllTime.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (-screenWidth, localPlayerAllTime.transform.position.y, 0),
+                                                             "position", new Vector3 (-screenWidth, localPlayerAllTime.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (me.AllTimeRank > nme.AllTimeRank) ? 0 : (me.AllTimeRank < nme.AllTimeRank) ? 0.5 : 0
                                                              ));
         hostilePlayerAllTime.gameObject.SetActive(true);
         iTween.MoveFrom(hostilePlayerAllTime.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (screenWidth, hostilePlayerAllTime.transform.position.y, 0),
+                                                             "position", new Vector3 (screenWidth, hostilePlayerAllTime.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (nme.AllTimeRank > me.AllTimeRank) ? 0 : (nme.AllTimeRank < me.AllTimeRank) ? 0.5 : 0
@@ -194,14 +196,14 @@ public class BattleUI_Arrival : MonoBehaviour {
         yield return new WaitForSeconds(1f);
         localPlayerWeekly.gameObject.SetActive(true);
         iTween.MoveFrom(localPlayerWeekly.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (-screenWidth, localPlayerWeekly.transform.position.y, 0),
+                                                             "position", new Vector3 (-screenWidth, localPlayerWeekly.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (me.WeeklyRank > nme.WeeklyRank) ? 0 : (me.WeeklyRank < nme.WeeklyRank) ? 0.5 : 0
                                                              ));
         hostilePlayerWeekly.gameObject.SetActive(true);
         iTween.MoveFrom(hostilePlayerWeekly.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (screenWidth, hostilePlayerWeekly.transform.position.y, 0),
+                                                             "position", new Vector3 (screenWidth, hostilePlayerWeekly.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (nme.WeeklyRank > me.WeeklyRank) ? 0 : (nme.WeeklyRank < me.WeeklyRank) ? 0.5 : 0
@@ -212,14 +214,14 @@ public class BattleUI_Arrival : MonoBehaviour {
         yield return new WaitForSeconds(1f);
         localPlayerDaily.gameObject.SetActive(true);
         iTween.MoveFrom(localPlayerDaily.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (-screenWidth, localPlayerDaily.transform.position.y, 0),
+                                                             "position", new Vector3 (-screenWidth, localPlayerDaily.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (me.DailyRank > nme.DailyRank) ? 0 : (me.DailyRank < nme.DailyRank) ? 0.5 : 0
                                                              ));
         hostilePlayerDaily.gameObject.SetActive(true);
         iTween.MoveFrom(hostilePlayerDaily.gameObject, iTween.Hash("islocal", true,
-                                                             "position", new Vector3 (screenWidth, hostilePlayerDaily.transform.position.y, 0),
+                                                             "position", new Vector3 (screenWidth, hostilePlayerDaily.transform.localPosition.y, 0),
                                                              "easetype", iTween.EaseType.linear,
                                                              "time", 0.5f,
                                                              "delay", (nme.DailyRank > me.DailyRank) ? 0 : (nme.DailyRank < me.DailyRank) ? 0.5 : 0

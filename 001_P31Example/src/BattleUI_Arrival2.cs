@@ -68,6 +68,8 @@ public class BattleUI_Arrival2 : MonoBehaviour {
         hostilePlayerSprite.enabled = true;
         hostilePlayerSprite.gameObject.GetComponent<UITexture>().enabled = false;
         hostilePlayerSprite.gameObject.GetComponent<UITexture>().mainTexture = null;
+        OnReceiveHostilePlayerPicture();
+        OnReceiveLocalPlayerPicture();
     }
 
     private void OnReceiveHostilePlayerPicture () {

@@ -443,7 +443,7 @@ public class BattleUI_GameEnd : MonoBehaviour
 		{
 			rankDelta = -999;
 		}
-		pointsNeeded = 100 - Player.Local.WeeklyPoints;
+		pointsNeeded = 100 - Player.Local.AllTimePoints;
 		this.allTime.gameObject.SetActive(true);
 		NGUITools.PlaySound(this.click);
 		if (rankDelta == 0)
@@ -780,7 +780,7 @@ public class BattleUI_GameEnd : MonoBehaviour
 		if (this.newRatingRank != 0)
 		{
 			this.rating.text = "Skill: " + this.newRating.ToString("0.00");
-			this.ratingRank.text = Player.Local.Rank.ToString() + Utilities.Ordinal(Player.Local.Rank);
+			this.ratingRank.text = this.newRatingRank.ToString() + Utilities.Ordinal(this.newRatingRank);
 		}
 		else
 		{

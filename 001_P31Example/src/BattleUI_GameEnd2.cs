@@ -120,7 +120,6 @@ public class BattleUI_GameEnd2 : MonoBehaviour
         }
 
         eonarsValue.text = Player.Local.Salvage.ToString("0");
-        eonarsDelta.text = "+" + salvageReward.ToString("0");
 
         /* Below is for start-stuff! */
 
@@ -174,6 +173,7 @@ public class BattleUI_GameEnd2 : MonoBehaviour
         bool getsEBonus = (Player.Local.EBonus > 0 && Player.Local.EBonusExpires != null && Player.Local.EBonusExpires.Value > System.DateTime.Now);
         float bonus = getsEBonus ? Player.Local.EBonus * 0.01f : 0f;
         salvageReward += salvageReward * bonus;
+        eonarsDelta.text = "+" + salvageReward.ToString("0");
 
         return;
     }

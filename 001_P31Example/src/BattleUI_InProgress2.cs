@@ -416,8 +416,10 @@ public class BattleUI_InProgress2 : MonoBehaviour
         {
             outcomeAction.text = result + " by Defense";
         }
-
-        outcomeAction.text = result.ToString();
+        else
+        {
+            outcomeAction.text = result.ToString();
+        }
 
         // Popup the outcome into view
         PopupContainer(outcomeContainer);
@@ -560,10 +562,12 @@ public class BattleUI_InProgress2 : MonoBehaviour
         {
             outcomeAction.text = result + " by Defense";
         }
+        else
+        {
+            outcomeAction.text = result.ToString();
+        }
 
         Debug.Log("sollafen: Round result calculated");
-
-        outcomeAction.text = result.ToString();
 
         // Popup the outcome into view
         PopupContainer(outcomeContainer);

@@ -288,7 +288,7 @@ public class BattleUI_Planning : MonoBehaviour {
       if (Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) > 0.4f && Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) < 0.75f) {
         forwardIndex = queuedMessages.Count;
         BattleUI.Instance.Planning.AddMessageToQueue("[AAFFAA]Tactical[FFFFFF]: Our forward shields have taken damage.");        
-      } else if (Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) > 0.1f && Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) <= 0.4f) {
+      } else if (Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) > 0f && Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) <= 0.4f) {
         forwardIndex = queuedMessages.Count;
         BattleUI.Instance.Planning.AddMessageToQueue("[AAFFAA]Tactical[FFFFFF]: Our forward shields have taken heavy damage!");        
       } else if (Battle.Instance.LocalShip.DefensePercent(Battle_Ship.Defence.Shield, 0) <= 0) {

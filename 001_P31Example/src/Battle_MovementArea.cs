@@ -180,6 +180,7 @@ public class Battle_MovementArea : MonoBehaviour
 	void OnDisable()
 	{
 		StopCoroutine("FlashObstacle");
+		flashRunning = false;
 		
 		// reset any obstacles we had disabled
 		if(obstacleInside != null && obstacleInside.GetComponent<Collider>() != null)

@@ -377,12 +377,12 @@ public class Battle_ShipAnimator : MonoBehaviour
 				
 				// Wait
 				yield return new WaitForSeconds( waitTime );
-				
-				// Is the ship doing an airstrike?
-				if( me.PerformsAirstrike == true )
-				{
-					yield return new WaitForSeconds( 8f );
-				}
+			}
+			
+			// Is the ship doing an airstrike?
+			if( me.PerformsAirstrike == true )
+			{
+				yield return new WaitForSeconds( 8f );
 			}
 			
 			// Is the enemy ship doing a disruption?

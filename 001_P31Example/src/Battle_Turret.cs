@@ -68,7 +68,7 @@ public class Battle_Turret : MonoBehaviour
 		// Find the pitch that points to tgt
 		float range = delta.magnitude;
 		float deltaY = delta.y;
-		float pitch = Mathf.Tan(deltaY / range);
+		float pitch = Mathf.Asin(deltaY / range);
 		pitch = pitch * 180f / Mathf.PI;		// Convert to Degrees
 		
 		turretCanFireOnTargetPosition = GetFiringSolutionFor( 

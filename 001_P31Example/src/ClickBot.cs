@@ -265,6 +265,8 @@ public class ClickBot : MonoBehaviour
 	private void OnDisable()
 	{
 		StopCoroutine("BotClick");
+		if(Battle.Instance != null)
+			Battle.Instance.PhaseChanged -= OnPhaseChanged;
 	}
 	
 }

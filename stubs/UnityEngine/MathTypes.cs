@@ -169,6 +169,7 @@ namespace UnityEngine
 		public static float Sin( float f ) { return (float)Math.Sin( f ); }
 		public static float Cos( float f ) { return (float)Math.Cos( f ); }
 		public static float Tan( float f ) { return (float)Math.Tan( f ); }
+		public static float Asin( float f ) { return (float)Math.Asin( f ); }
 		public static float Sqrt( float f ) { return (float)Math.Sqrt( f ); }
 		public static float Min( float a, float b ) { return a < b ? a : b; }
 		public static int Min( int a, int b ) { return a < b ? a : b; }
