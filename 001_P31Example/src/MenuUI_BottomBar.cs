@@ -138,10 +138,10 @@ public class MenuUI_BottomBar : MonoBehaviour
 
 	private void HandleOnShipAttributeChange()
 	{
-		Ship ship = Player.Local.Ships[Player.Local.SelectedShipIndex];
-		shipClass.text = Player.Local.Ships[Player.Local.SelectedShipIndex].Weight + " tonne " + Utilities.WeightToClass(Player.Local.Ships[Player.Local.SelectedShipIndex].Weight);
+		Ship ship = ((Player.Local.SelectedShipIndex < 0) ? null : Player.Local.Ships[Player.Local.SelectedShipIndex]);
 		if (ship != null)
 		{
+			shipClass.text = Player.Local.Ships[Player.Local.SelectedShipIndex].Weight + " tonne " + Utilities.WeightToClass(Player.Local.Ships[Player.Local.SelectedShipIndex].Weight);
 			shipName.text = ship.Name;
 			Utilities.VerifyLocalData();
 			bool flag = ship.Weight >= Config.DeepScanWeight;
@@ -248,6 +248,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 		if (MenuUI.Instance != null)
 		{
 			MenuUI.Instance.OnShipAttributeChange -= HandleOnShipAttributeChange;
+			MenuUI.Instance.OnShipChange -= HandleShipChange;
 		}
 		if (Config.Instance != null)
 		{
@@ -415,7 +416,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 				MotdDescription.text = response["d"].ToString();
 				int timeStamp = int.Parse(response["u"].ToString());
 				DateTime date = Utilities.ConvertFromUnixTimestamp(timeStamp);
-				MotdLastUpdated.text = date.ToString("dddd d MMMM, HH:mm tt");
+				MotdLastUpdated.text = date.ToString("dddd d MMMM, hh:mm tt");
 				MotdLastUpdated.gameObject.SetActive(true);
 				motdContainer.SetActive(true);
 			}
@@ -475,7 +476,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 		while (base.gameObject.activeInHierarchy)
 		{
 			yield return new WaitForSeconds(10f);
-			if (challengePoll == null && !ChallengePopup.gameObject.activeInHierarchy && !IncomingChallengePopup.gameObject.activeInHierarchy && Player.Local.Ships != null && Player.Local.Ships[Player.Local.SelectedShipIndex] != null && Player.Local.AcceptsChallenges)
+			if (challengePoll == null && !ChallengePopup.gameObject.activeInHierarchy && !IncomingChallengePopup.gameObject.activeInHierarchy && Player.Local.Ships != null && Player.Local.SelectedShipIndex >= 0 && Player.Local.Ships[Player.Local.SelectedShipIndex] != null && Player.Local.AcceptsChallenges)
 			{
 				Dictionary<string, object> req = new Dictionary<string, object>();
 				req.Add("f", "7");

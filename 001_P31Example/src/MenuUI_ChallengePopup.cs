@@ -149,7 +149,15 @@ public class MenuUI_ChallengePopup : MonoBehaviour
             else
             {
                 Player.Local.Ships[Player.Local.SelectedShipIndex].IsChallenging = false;
+                challengeButton.isEnabled = true;
+                cancelButton.isEnabled = true;
             }
+        }
+        else
+        {
+            Player.Local.Ships[Player.Local.SelectedShipIndex].IsChallenging = false;
+            challengeButton.isEnabled = true;
+            cancelButton.isEnabled = true;
         }
     }
     void OnChallengePollComplete()
@@ -212,8 +220,12 @@ public class MenuUI_ChallengePopup : MonoBehaviour
             }
             else if (requestClass.ReturnCode == 4)
             {
-                
+                StartCoroutine("ChallengePoll");
             }
+        }
+        else
+        {
+            StartCoroutine("ChallengePoll");
         }
 
 

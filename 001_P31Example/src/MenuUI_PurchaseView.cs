@@ -72,10 +72,10 @@ public class MenuUI_PurchaseView : MonoBehaviour
         };
         UIEventListener.Get(randomName.gameObject).onClick += delegate
         {
-            shipNameInput.value = Utilities.DefaultShipNames[UnityEngine.Random.Range(0, Utilities.DefaultShipNames.Length - 1)];
+            shipNameInput.value = Utilities.DefaultShipNames[UnityEngine.Random.Range(0, Utilities.DefaultShipNames.Length)];
         };
 
-        shipNameInput.value = Utilities.DefaultShipNames[UnityEngine.Random.Range(0, Utilities.DefaultShipNames.Length - 1)];
+        shipNameInput.value = Utilities.DefaultShipNames[UnityEngine.Random.Range(0, Utilities.DefaultShipNames.Length)];
         eliteBundlePopup.OnPopupClosed += OnElitePopupClosed;
 
         if (Player.Local.BattlesPlayed == 0) MenuUI.Instance.Guides.ShowGuide(1);
@@ -164,6 +164,8 @@ public class MenuUI_PurchaseView : MonoBehaviour
         back.isEnabled = Purchase3d.SelectedShipIndex > 0;
         
         Request req = Request.current;
+        if (!req.successful)
+            return;
         var ship = new Ship();
         Utilities.SyncData(ship, req.Response);
         Player.Local.Ships[ship.SlotIndex] = ship;

@@ -57,7 +57,7 @@ public class MenuUI_RenamePlayer : MonoBehaviour
         data.Add("f", "27");   // Rename Player
         data.Add("id", "25");
         data.Add("new_name", rename.value);
-		data.Add("old_name", rename.value);        
+		data.Add("old_name", Player.Local.Username);        
 		Request req = Interop.Instance.SendRequest(data, Interop.OperationCodes.Runtime);
         req.OnComplete += OnRenameComplete;
     }

@@ -40,9 +40,8 @@ public class MenuUI_RenameShip : MonoBehaviour
         }        
         
         ok.isEnabled = false;
-        ship.Name = rename.value;
         rename.GetComponent<Collider>().enabled = false;
-        Utilities.SyncParameterReliable(ship, "Name", ship.Name).OnComplete += OnRenameComplete;
+        Utilities.SyncParameterReliable(ship, "Name", rename.value).OnComplete += OnRenameComplete;
     }
 
     void OnRenameComplete()
@@ -52,6 +51,7 @@ public class MenuUI_RenameShip : MonoBehaviour
 
         if (Request.current.successful)
         {
+            Player.Local.Ships[Player.Local.SelectedShipIndex].Name = rename.value;
             MenuUI.Instance.GenericPrompt.Title.text = "Success";
             MenuUI.Instance.GenericPrompt.Detail.text = "Opponents will now tremble at the sight of '" + rename.value + "'";
             MenuUI.Instance.GenericPrompt.gameObject.SetActive(true);

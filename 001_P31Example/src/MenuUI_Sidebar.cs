@@ -83,7 +83,7 @@ public 	MenuUI_GameInformation InfoPage;
 						&& Player.Local.Ships[1] == null 
 						&& Player.Local.Ships[2] == null;
 		
-		if(hasNoShips || Player.Local.Ships[Player.Local.SelectedShipIndex] == null)
+		if(hasNoShips || Player.Local.SelectedShipIndex < 0 || Player.Local.Ships[Player.Local.SelectedShipIndex] == null)
 		{
 			// this player doesn't have a ship selected (or doesn't have any ships at all)
 			ShipsToggle.value = true;
@@ -267,6 +267,7 @@ public 	MenuUI_GameInformation InfoPage;
 				{
 					Player.Local.Ships[i].IsInBattle = false;
 					Player.Local.Ships[i].WaitingForLocalPlayer = false;
+					Player.Local.Ships[i].IsChallenging = false;
 				}
 			}
 			

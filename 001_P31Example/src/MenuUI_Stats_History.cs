@@ -30,7 +30,7 @@ public class MenuUI_Stats_History : MonoBehaviour
 	void OnDragFinished ()
 	{
 		Vector3 pos = dragPanel.GetComponent<UIPanel>().CalculateConstrainOffset(dragPanel.bounds.min, dragPanel.bounds.max);
-		if(pos.y < 0)
+		if(pos.y < 0 && request == null)
 		{
 			RefreshUI(false);
 		}
@@ -132,6 +132,8 @@ public class MenuUI_Stats_History : MonoBehaviour
 			MenuUI.Instance.GenericPrompt.Title.text = "Games";
 			MenuUI.Instance.GenericPrompt.Detail.text = "Unable to retreive your games history at this time.";
 			MenuUI.Instance.GenericPrompt.gameObject.SetActive(true);
+			request.OnComplete -= OnGamesRequestComplete;
+			request = null;
 			return;
 		}
 		

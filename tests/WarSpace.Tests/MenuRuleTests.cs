@@ -105,6 +105,28 @@ public class MenuRuleTests
 			test.Do("click challenge", "type opponentNameInput nobody" + test.User);
 			Assert.True(test.WaitFor(() => popup.minorResult.text == "No player with that name exists."));
 			Assert.False(Player.Local.Ships[0].IsChallenging);
+			test.Do("click cancelWaitButton");
+			TestGame.Server.RequiredVersion = "x";	// a challenge the server refuses leaves the popup usable
+			try { test.Do("type opponentNameInput nobody" + test.User); Assert.True(MenuTests.Until(test, () => Interop.Instance.PendingRequests == 0)); }
+			finally { TestGame.Server.RequiredVersion = Interop.Version; }
+			Assert.True(popup.challengeButton.isEnabled && popup.cancelButton.isEnabled);
+			Assert.False(Player.Local.Ships[0].IsChallenging);
+		}
+	}
+
+	[Fact]
+	public void AChallengeDeclinedWhileAwayIsNoLongerChallenging()
+	{
+		using (TestGame test = new TestGame())
+		using (RawClient rival = new RawClient())
+		{
+			test.Do("click challenge", "type opponentNameInput " + rival.User);
+			MenuTests.Restart(test);
+			Assert.True(test.WaitFor(() => Player.Local.Ships[0].IsChallenging));
+			rival.Send("13", "cid", rival.Send("7", "shipId", rival.ShipId).Data["cid"], "accept", "0");
+			MenuUI.Instance.Sidebar.QueryShipStatus();
+			Assert.True(MenuTests.Until(test, () => Interop.Instance.PendingRequests == 0));
+			Assert.False(Player.Local.Ships[0].IsChallenging);
 		}
 	}
 
@@ -177,13 +199,16 @@ public class MenuRuleTests
 	{
 		using (TestGame test = new TestGame())
 		{
+			test.Do("click ShipsToggle", "click Slots0", "click rename", "type RenameShip/rename Falcon");
+			Assert.True(MenuTests.Until(test, () => Interop.Instance.PendingRequests == 0));
 			TestGame.Server.RequiredVersion = "x";
 			try
 			{
-				test.Do("click motd");
+				test.Do("click RenameShip/ok", "click motd");
 				Assert.True(MenuTests.Until(test, () => TestGame.Active("Version") != null));
 			}
 			finally { TestGame.Server.RequiredVersion = Interop.Version; }
+			Assert.Equal("Pioneer", Player.Local.Ships[0].Name);	// a refused name is not kept
 			Assert.Contains("The game quit.", test.Do("wait 0.5", "click Version/button"));
 		}
 	}

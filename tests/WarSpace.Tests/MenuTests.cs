@@ -55,17 +55,23 @@ public class MenuTests
 		return true;
 	}
 
-	[Fact]
-	public void WithNoShipSelectedTheMenusOpenOnTheShipsPage()
+	[Theory]
+	[InlineData(1)]
+	[InlineData(-1)]
+	public void WithNoShipSelectedTheMenusOpenOnTheShipsPage(int saved)
 	{
 		using (TestGame test = new TestGame())
+		using (RawClient rival = new RawClient())
 		{
-			Player.Local.SelectedShipIndex = 1;	// saved by a player with a ship in slot 1 on this device
+			Player.Local.SelectedShipIndex = saved;	// saved by a player with a ship in slot 1 on this device, or with none selected
 			Utilities.SaveState(Player.Local, "local");
 			Restart(test);
 			Assert.True(MenuUI.Instance.ShipSlots.gameObject.activeInHierarchy);
 			Assert.False(MenuUI.Instance.Play.gameObject.activeInHierarchy);
 			Assert.Equal("No ship selected", MenuUI.Instance.BottomBar.shipName.text);
+			test.Do("wait 11", "click Slots0");	// the challenge poll goes on once a ship is selected
+			rival.Send("21", "shipId", rival.ShipId, "opponentName", test.User);
+			Assert.True(test.WaitFor(() => MenuUI.Instance.BottomBar.IncomingChallengePopup.gameObject.activeInHierarchy));
 		}
 	}
 
@@ -125,7 +131,12 @@ public class MenuTests
 		using (TestGame test = new TestGame())
 		{
 			test.Do(FreeSlot);
-			test.Do("click Slots1", "type shipNameInput Nova", "click purchaseButton");
+			TestGame.Server.RequiredVersion = "x";	// a refused purchase stores no ship
+			try { test.Do("click Slots1", "type shipNameInput Nova", "click purchaseButton"); Assert.True(Until(test, () => Interop.Instance.PendingRequests == 0)); }
+			finally { TestGame.Server.RequiredVersion = Interop.Version; }
+			Assert.Equal("Pioneer", Player.Local.Ships[0].Name);
+			Assert.Null(Player.Local.Ships[1]);
+			test.Do("click purchaseButton");
 			Assert.True(test.WaitFor(() => Player.Local.Ships[1] != null));
 			Assert.Equal("Nova", Player.Local.Ships[1].Name);
 			Assert.Equal(1, Player.Local.SelectedShipIndex);
@@ -256,6 +267,9 @@ public class MenuTests
 			Battle.Type = Battle.BattleType.StarLeague;	// as after a Star League game
 			test.Do("click challenge", "type opponentNameInput " + rival.User);
 			Assert.True(test.WaitFor(() => TestGame.Active("challengeWait") != null));
+			TestGame.Server.RequiredVersion = "x";	// one poll of the challenger fails: the wait goes on
+			try { test.Do("wait 6"); Assert.True(Until(test, () => Interop.Instance.PendingRequests == 0)); }
+			finally { TestGame.Server.RequiredVersion = Interop.Version; }
 			RawClient.Reply incoming = rival.Send("7", "shipId", rival.ShipId);
 			Assert.Equal(4, incoming.Code);
 			Assert.Equal(3, rival.Send("13", "cid", incoming.Data["cid"], "accept", "1").Code);
