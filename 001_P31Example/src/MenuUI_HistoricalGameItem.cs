@@ -120,7 +120,7 @@ public class MenuUI_HistoricalGameItem : MonoBehaviour {
     
     private void OnProfileImageResult(Texture2D texture)
     {
-        if (gameObject == null)
+        if (this == null)
         {
             return;
         }

@@ -108,6 +108,7 @@ public class MenuUI_MatchmakingWait : MonoBehaviour
 
 	public void OnAiClick()
 	{
+		cancel = true;
 		CancelMatchmake ();
 
 		// we should immediately launch the AI after cancel has completed
@@ -504,8 +505,8 @@ public class MenuUI_MatchmakingWait : MonoBehaviour
 		
 		int localTotalFirepower = Battle.LocalShipData.Laser + Battle.LocalShipData.Cannon + Battle.LocalShipData.Missile;
 
-		int localTotalProtection = localTotalProtection = (Battle.LocalShipData.Shield > Battle.LocalShipData.Armour && Battle.LocalShipData.Shield > Battle.LocalShipData.PD) ? Battle.LocalShipData.Shield :
-			(Battle.LocalShipData.Armour > Battle.LocalShipData.PD && Battle.LocalShipData.Armour > Battle.LocalShipData.Shield) ? Battle.LocalShipData.Armour :
+		int localTotalProtection = localTotalProtection = (Battle.LocalShipData.Shield >= Battle.LocalShipData.Armour && Battle.LocalShipData.Shield >= Battle.LocalShipData.PD) ? Battle.LocalShipData.Shield :
+			(Battle.LocalShipData.Armour >= Battle.LocalShipData.PD && Battle.LocalShipData.Armour > Battle.LocalShipData.Shield) ? Battle.LocalShipData.Armour :
 				Battle.LocalShipData.PD;
 		
 		// Generate our opponents ship and player data info, which is set to play against us				
@@ -559,7 +560,7 @@ public class MenuUI_MatchmakingWait : MonoBehaviour
 
 		// Give the AI a random ship name so that it looks cooler and more dynamic
 		Battle.Map = UnityEngine.Random.Range(0, 8);
-		Battle.HostileShipData.Name = ai_ships[UnityEngine.Random.Range(0, ai_ships.Length - 1)];
+		Battle.HostileShipData.Name = ai_ships[UnityEngine.Random.Range(0, ai_ships.Length)];
 		Battle.HostileShipData.HullIntegrity = UnityEngine.Random.Range(localTotalHealth - 2 * healthBucket, localTotalHealth + 2 * healthBucket);
 		Battle.HostilePlayerData.ShipName = "HumanHunter";
 

@@ -68,7 +68,7 @@ public class MenuUI_OldGame : MonoBehaviour
 		
 		usernameLabel.text = currentResult.username;
 		
-		dateLabel.text = currentResult.endTime.ToString("ddd, d MMMM, HH:mm tt");
+		dateLabel.text = currentResult.endTime.ToString("ddd, d MMMM, hh:mm tt");
 		outcomeLabel.text = currentResult.outcome;
 		rewardLabel.text = currentResult.reward;
 				

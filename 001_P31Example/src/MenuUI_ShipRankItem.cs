@@ -73,7 +73,7 @@ public class MenuUI_ShipRankItem : MonoBehaviour {
     /* Private Methods */
     
     void OnProfileImageResult(Texture2D texture) {
-        if (gameObject == null) {
+        if (this == null) {
             return;
         }
         if (texture != null) {

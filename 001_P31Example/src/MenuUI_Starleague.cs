@@ -32,6 +32,11 @@ public class MenuUI_Starleague : MonoBehaviour
 				// Refresh the main list
 				rangeStart = 0;
 				rangeEnd = 50;
+				if(request != null)
+				{
+					request.OnComplete -= OnLeagueRequestComplete;
+					request = null;
+				}
 				RefreshForSelection(true);
 			};
 		}

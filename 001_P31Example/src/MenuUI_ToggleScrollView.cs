@@ -71,7 +71,7 @@ public class MenuUI_ToggleScrollView : MonoBehaviour
         }
         set
         {
-            if (value < indexedToggles.Count)
+            if (value >= 0 && value < indexedToggles.Count)
             {
                 indexedToggles[value].value = true;
             }
