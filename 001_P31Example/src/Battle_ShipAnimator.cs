@@ -160,17 +160,17 @@ public class Battle_ShipAnimator : MonoBehaviour
 						"time"              ,4f
 						)
 					);
-				
-				// Stop the main engines
-				foreach( ParticleSystem ps in me.MainEngines )
-				{
-					ps.Stop();
-					if( Player.Local != null && Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Stop();
-				}
 			}
 
 			// Wait for the ship to complete movement
 			yield return new WaitForSeconds( 4f );
+			
+			// Stop the main engines
+			foreach( ParticleSystem ps in me.MainEngines )
+			{
+				ps.Stop();
+				if( Player.Local != null && Player.Local.SoundEffects == true ) ps.GetComponent<AudioSource>().Stop();
+			}
 			
 		}
 		else if( them.MovementTarget.HasValue == true )
