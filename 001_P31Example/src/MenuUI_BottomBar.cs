@@ -141,7 +141,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 		Ship ship = ((Player.Local.SelectedShipIndex < 0) ? null : Player.Local.Ships[Player.Local.SelectedShipIndex]);
 		if (ship != null)
 		{
-			shipClass.text = Player.Local.Ships[Player.Local.SelectedShipIndex].Weight + " tonne " + Utilities.WeightToClass(Player.Local.Ships[Player.Local.SelectedShipIndex].Weight);
+			shipClass.text = ship.Weight + " tonne " + Utilities.WeightToClass(ship.Weight);
 			shipName.text = ship.Name;
 			Utilities.VerifyLocalData();
 			bool flag = ship.Weight >= Config.DeepScanWeight;
