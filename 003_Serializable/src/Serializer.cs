@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-using System.Dynamic;
-using System.Linq.Expressions;
 using ProtoBuf;
 using ProtoBuf.Meta;
 using Serializable;
@@ -27,48 +24,48 @@ public sealed class Serializer : TypeModel {
 	}
 	private static void Write(Player obj, ProtoWriter dest) {
 		if(obj.GetType() != typeof(Player)) ThrowUnexpectedSubtype(typeof(Player), obj.GetType());
-		int val = obj.SelectedShipIndex;
-		if(val != 0) { ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val, dest); }
-		bool val2 = obj.GuidesEnabled;
-		if(val2 != false) { ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val2, dest); }
-		bool[] arr = obj.GuidePagesViewed;
-		if(arr != null) {
-			foreach(bool val3 in arr) {
-				ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val3, dest);
+		int selectedShipIndex = obj.SelectedShipIndex;
+		if(selectedShipIndex != 0) { ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(selectedShipIndex, dest); }
+		bool guidesEnabled = obj.GuidesEnabled;
+		if(guidesEnabled != false) { ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(guidesEnabled, dest); }
+		bool[] guidePagesViewed = obj.GuidePagesViewed;
+		if(guidePagesViewed != null) {
+			foreach(bool item in guidePagesViewed) {
+				ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(item, dest);
 			}
 		}
-		string val4 = obj.Password;
-		if(val4 != null) { ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val4, dest); }
-		bool val5 = obj.HasDisabledAds;
-		if(val5 != false) { ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val5, dest); }
-		string val6 = obj.username;
-		if(val6 != null) { ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val6, dest); }
-		string val7 = obj.HostAssigned;
-		if(val7 != null) { ProtoWriter.WriteFieldHeader(7, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val7, dest); }
-		string val8 = obj.PortAssigned;
-		if(val8 != null) { ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(val8, dest); }
-		bool val9 = obj.Music;
-		if(val9 != false) { ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val9, dest); }
-		bool val10 = obj.ShowAbilities;
-		if(val10 != false) { ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val10, dest); }
-		bool[] arr2 = obj.LevelsPlayed;
-		if(arr2 != null) {
-			foreach(bool val11 in arr2) {
-				ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val11, dest);
+		string password = obj.Password;
+		if(password != null) { ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(password, dest); }
+		bool hasDisabledAds = obj.HasDisabledAds;
+		if(hasDisabledAds != false) { ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(hasDisabledAds, dest); }
+		string username = obj.username;
+		if(username != null) { ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(username, dest); }
+		string hostAssigned = obj.HostAssigned;
+		if(hostAssigned != null) { ProtoWriter.WriteFieldHeader(7, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(hostAssigned, dest); }
+		string portAssigned = obj.PortAssigned;
+		if(portAssigned != null) { ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.String, dest); ProtoWriter.WriteString(portAssigned, dest); }
+		bool music = obj.Music;
+		if(music != false) { ProtoWriter.WriteFieldHeader(9, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(music, dest); }
+		bool showAbilities = obj.ShowAbilities;
+		if(showAbilities != false) { ProtoWriter.WriteFieldHeader(10, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(showAbilities, dest); }
+		bool[] levelsPlayed = obj.LevelsPlayed;
+		if(levelsPlayed != null) {
+			foreach(bool item in levelsPlayed) {
+				ProtoWriter.WriteFieldHeader(11, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(item, dest);
 			}
 		}
-		int val12 = obj.BattlesLost;
-		if(val12 != 0) { ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val12, dest); }
-		int val13 = obj.BattlesPlayed;
-		if(val13 != 0) { ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(val13, dest); }
-		bool val14 = obj.SoundEffects;
-		if(val14 != false) { ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val14, dest); }
-		bool val15 = obj.StorePassword;
-		if(val15 != false) { ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val15, dest); }
-		bool[] arr3 = obj.UsefulBools;
-		if(arr3 != null) {
-			foreach(bool val16 in arr3) {
-				ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(val16, dest);
+		int battlesLost = obj.BattlesLost;
+		if(battlesLost != 0) { ProtoWriter.WriteFieldHeader(12, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(battlesLost, dest); }
+		int battlesPlayed = obj.BattlesPlayed;
+		if(battlesPlayed != 0) { ProtoWriter.WriteFieldHeader(13, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteInt32(battlesPlayed, dest); }
+		bool soundEffects = obj.SoundEffects;
+		if(soundEffects != false) { ProtoWriter.WriteFieldHeader(14, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(soundEffects, dest); }
+		bool storePassword = obj.StorePassword;
+		if(storePassword != false) { ProtoWriter.WriteFieldHeader(15, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(storePassword, dest); }
+		bool[] usefulBools = obj.UsefulBools;
+		if(usefulBools != null) {
+			foreach(bool item in usefulBools) {
+				ProtoWriter.WriteFieldHeader(16, global::ProtoBuf.WireType.Variant, dest); ProtoWriter.WriteBoolean(item, dest);
 			}
 		}
 	}
@@ -86,8 +83,7 @@ public sealed class Serializer : TypeModel {
 				}
 				case 3: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj = value;				
-					bool[] oldArr = obj.GuidePagesViewed;
+					bool[] oldArr = value.GuidePagesViewed;
 					List<bool> list;
 					if(source.WireType != WireType.String) { list = new List<bool>(); list.Add(source.ReadBoolean()); while(source.TryReadFieldHeader(3)) { list.Add(source.ReadBoolean()); } }
 					else {
@@ -100,15 +96,13 @@ public sealed class Serializer : TypeModel {
 					bool[] newArr = new bool[oldLen + list.Count];
 					if(oldLen != 0) oldArr.CopyTo(newArr, 0);
 					list.CopyTo(newArr, oldLen);				
-					bool[] val17 = newArr;				
-					if(val17 != null) { obj.GuidePagesViewed = val17; }					
+					value.GuidePagesViewed = newArr;
 					break;
 				}					
 				case 4: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj1 = value;
-					string val18 = source.ReadString();
-					if(val18 != null) { obj1.Password = val18; }
+					string password = source.ReadString();
+					if(password != null) { value.Password = password; }
 					break;
 				}
 				case 5: {
@@ -117,23 +111,20 @@ public sealed class Serializer : TypeModel {
 				}
 				case 6: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj2 = value;
-					string val19 = source.ReadString();
-					if(val19 != null) { obj2.username = val19; }
+					string username = source.ReadString();
+					if(username != null) { value.username = username; }
 					break;
 				}
 				case 7: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj3 = value;
-					string val20 = source.ReadString();
-					if(val20 != null) { obj3.HostAssigned = val20; }
+					string hostAssigned = source.ReadString();
+					if(hostAssigned != null) { value.HostAssigned = hostAssigned; }
 					break;
 				}
 				case 8: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj4 = value;
-					string val21 = source.ReadString();
-					if(val21 != null) { obj4.PortAssigned = val21; }
+					string portAssigned = source.ReadString();
+					if(portAssigned != null) { value.PortAssigned = portAssigned; }
 					break;
 				}
 				case 9: {
@@ -146,22 +137,20 @@ public sealed class Serializer : TypeModel {
 				}
 				case 11: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj5 = value;				
-					bool[] oldArr1 = obj5.LevelsPlayed;
-					List<bool> list1;
-					if(source.WireType != WireType.String) { list1 = new List<bool>(); list1.Add(source.ReadBoolean()); while(source.TryReadFieldHeader(11)) { list1.Add(source.ReadBoolean()); } }
+					bool[] oldArr = value.LevelsPlayed;
+					List<bool> list;
+					if(source.WireType != WireType.String) { list = new List<bool>(); list.Add(source.ReadBoolean()); while(source.TryReadFieldHeader(11)) { list.Add(source.ReadBoolean()); } }
 					else {
-						SubItemToken subItemToken1 = ProtoReader.StartSubItem(source);
-						list1 = new List<bool>();
-						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list1.Add(source.ReadBoolean()); }
-						ProtoReader.EndSubItem(subItemToken1, source);
+						SubItemToken subItemToken = ProtoReader.StartSubItem(source);
+						list = new List<bool>();
+						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list.Add(source.ReadBoolean()); }
+						ProtoReader.EndSubItem(subItemToken, source);
 					}
-					int oldLen1 = oldArr1 == null ? 0 : oldArr1.Length;
-					bool[] newArr1 = new bool[oldLen1 + list1.Count];
-					if(oldLen1 != 0) oldArr1.CopyTo(newArr1, 0);
-					list1.CopyTo(newArr1, oldLen1);				
-					bool[] val22 = newArr1;				
-					if(val22 != null) { obj5.LevelsPlayed = val22; }					
+					int oldLen = oldArr == null ? 0 : oldArr.Length;
+					bool[] newArr = new bool[oldLen + list.Count];
+					if(oldLen != 0) oldArr.CopyTo(newArr, 0);
+					list.CopyTo(newArr, oldLen);				
+					value.LevelsPlayed = newArr;
 					break;
 				}					
 				case 12: {
@@ -182,22 +171,20 @@ public sealed class Serializer : TypeModel {
 				}
 				case 16: {
 					if(value == null) { value = new Player(); ProtoReader.NoteObject(value, source); }
-					Player obj6 = value;				
-					bool[] oldArr2 = obj6.UsefulBools;
-					List<bool> list2;
-					if(source.WireType != WireType.String) { list2 = new List<bool>(); list2.Add(source.ReadBoolean()); while(source.TryReadFieldHeader(16)) { list2.Add(source.ReadBoolean()); } }
+					bool[] oldArr = value.UsefulBools;
+					List<bool> list;
+					if(source.WireType != WireType.String) { list = new List<bool>(); list.Add(source.ReadBoolean()); while(source.TryReadFieldHeader(16)) { list.Add(source.ReadBoolean()); } }
 					else {
-						SubItemToken subItemToken2 = ProtoReader.StartSubItem(source);
-						list2 = new List<bool>();
-						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list2.Add(source.ReadBoolean()); }
-						ProtoReader.EndSubItem(subItemToken2, source);
+						SubItemToken subItemToken = ProtoReader.StartSubItem(source);
+						list = new List<bool>();
+						while (ProtoReader.HasSubValue(WireType.Variant, source)) { list.Add(source.ReadBoolean()); }
+						ProtoReader.EndSubItem(subItemToken, source);
 					}
-					int oldLen2 = oldArr2 == null ? 0 : oldArr2.Length;
-					bool[] newArr2 = new bool[oldLen2 + list2.Count];
-					if(oldLen2 != 0) oldArr2.CopyTo(newArr2, 0);
-					list2.CopyTo(newArr2, oldLen2);				
-					bool[] val23 = newArr2;				
-					if(val23 != null) { obj6.UsefulBools = val23; }					
+					int oldLen = oldArr == null ? 0 : oldArr.Length;
+					bool[] newArr = new bool[oldLen + list.Count];
+					if(oldLen != 0) oldArr.CopyTo(newArr, 0);
+					list.CopyTo(newArr, oldLen);				
+					value.UsefulBools = newArr;
 					break;
 				}					
 				default: {
