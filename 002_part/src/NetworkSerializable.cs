@@ -248,7 +248,7 @@ public class Player
         get
         {
             if (AllData.ContainsKey("Airstrikes"))
-                return int.Parse((string)AllData["Airstrikes"].ToString());
+                return int.Parse(AllData["Airstrikes"].ToString());
 
             return 0;
         }
@@ -263,7 +263,7 @@ public class Player
         get
         {
             if (AllData.ContainsKey("Scans"))
-                return int.Parse((string)AllData["Scans"].ToString());
+                return int.Parse(AllData["Scans"].ToString());
 
             return 0;
         }
@@ -1090,7 +1090,7 @@ public class Ship
     {
         get
         {
-            float dis = (MaxMovement);
+            float dis = MaxMovement;
 
             dis -= Weight * 8;
             dis += Engine * 52;
@@ -1123,19 +1123,17 @@ public class Ship
     {
         get
         {
-            var dedg = 300f;
+            var degrees = 300f;
 
-            var totalweight = Weight;
+            degrees -= Weight * 3;
+            degrees += Thrusters * 18;
 
-            dedg -= totalweight * 3;
-            dedg += Thrusters * 18;
-
-            if (dedg < MinRotation)
+            if (degrees < MinRotation)
                 return MinRotation;
-            else if (dedg > MaxRotation)
+            else if (degrees > MaxRotation)
                 return MaxRotation;
             else
-                return dedg;
+                return degrees;
         }
     }
     public int MaxEngine = 100;
