@@ -63,7 +63,7 @@ public class Battle : MonoBehaviour
             if (this.currentPhase != value)
             {
                 this.currentPhase = value;
-                Debug.Log((object)("Changed to Phase: " + (object)this.CurrentPhase));
+                Debug.Log("Changed to Phase: " + this.CurrentPhase);
 
                 if (this.currentPhase == Battle.Phase.Planning)
                 {
@@ -171,14 +171,14 @@ public class Battle : MonoBehaviour
 
         Utilities.VerifyLocalData();
 
-        this.LocalShip.DefenseRegen = this.LocalShip.DefenseRegen && !Player.Local.UsefulBools[9];
-        this.LocalShip.HealthRegen = this.LocalShip.HealthRegen && !Player.Local.UsefulBools[10];
+        this.LocalShip.DefenseRegen = this.LocalShip.DefenseRegen && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.DisableAutoRegen];
+        this.LocalShip.HealthRegen = this.LocalShip.HealthRegen && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.DisableAutoRepair];
         
-        string path1 = "Ships/ship" + Battle.HostileShipData.HullIndex;
+        string hostilePath = "Ships/ship" + Battle.HostileShipData.HullIndex;
         if (Battle.HostileShipData.Weight >= 100 && Battle.HostileShipData.HullIndex < 10)
-            path1 += "_up";
+            hostilePath += "_up";
 
-        GameObject hostile = (GameObject)Instantiate(Utilities.GetObject(path1));
+        GameObject hostile = (GameObject)Instantiate(Utilities.GetObject(hostilePath));
 
         if (this.HostileShip == null)
         {
@@ -775,17 +775,17 @@ public class Battle : MonoBehaviour
 
             if (this.CurrentPhase == Battle.Phase.GameEnd)
             {
-                string newRank = "1";
+                string playerNumber = "1";
                 if (int.Parse((string)data["pid1"]) != Player.Local.Id)
                 {
-                    newRank = "2";
+                    playerNumber = "2";
                 }
 
                 if (Type == BattleType.StarLeague || Type == BattleType.StarLeagueAi)
                 {
-                    BattleUI.Instance.GameEnd2.newRank = int.Parse((string)data["jl_ur" + newRank]);
-                    BattleUI.Instance.GameEnd2.newRating = float.Parse((string)data["jl_rating" + newRank]);
-                    BattleUI.Instance.GameEnd2.salvageReward = float.Parse((string)data["jl_reward" + newRank]);
+                    BattleUI.Instance.GameEnd2.newRank = int.Parse((string)data["jl_ur" + playerNumber]);
+                    BattleUI.Instance.GameEnd2.newRating = float.Parse((string)data["jl_rating" + playerNumber]);
+                    BattleUI.Instance.GameEnd2.salvageReward = float.Parse((string)data["jl_reward" + playerNumber]);
                 }
                 else
                 {
@@ -1010,9 +1010,9 @@ public class Battle : MonoBehaviour
         {
             if (defender.ShieldStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.Shield && !defender.Withdrawing)
             {
-                float shieldStrength = defaultAttack;
+                float damage = defaultAttack;
                 defaultAttack -= defender.ShieldStrength[part];
-                defender.ShieldStrength[part] -= shieldStrength;
+                defender.ShieldStrength[part] -= damage;
 
                 if (defender.ShieldStrength[part] < 0)
                     defender.ShieldStrength[part] = 0;
@@ -1022,9 +1022,9 @@ public class Battle : MonoBehaviour
         {
             if (defender.ArmourStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.Armour && !defender.Withdrawing)
             {
-                float armourStrength = defaultAttack;
+                float damage = defaultAttack;
                 defaultAttack -= defender.ArmourStrength[part];
-                defender.ArmourStrength[part] -= armourStrength;
+                defender.ArmourStrength[part] -= damage;
 
                 if (defender.ArmourStrength[part] < 0)
                     defender.ArmourStrength[part] = 0;
@@ -1034,9 +1034,9 @@ public class Battle : MonoBehaviour
         {
             if (defender.PointDefenseStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.PointDefense && !defender.Withdrawing)
             {
-                float strength = defaultAttack;
+                float damage = defaultAttack;
                 defaultAttack -= defender.PointDefenseStrength[part];
-                defender.PointDefenseStrength[part] -= strength;
+                defender.PointDefenseStrength[part] -= damage;
 
                 if (defender.PointDefenseStrength[part] < 0)
                     defender.PointDefenseStrength[part] = 0;
@@ -1055,9 +1055,9 @@ public class Battle : MonoBehaviour
 
                 if (defender.ShieldStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.Shield && !defender.Withdrawing)
                 {
-                    float shieldStrength = defaultAirstrike;
+                    float damage = defaultAirstrike;
                     defaultAirstrike -= defender.ShieldStrength[part];
-                    defender.ShieldStrength[part] -= shieldStrength;
+                    defender.ShieldStrength[part] -= damage;
 
                     if (defender.ShieldStrength[part] < 0)
                         defender.ShieldStrength[part] = 0;
@@ -1070,9 +1070,9 @@ public class Battle : MonoBehaviour
 
                 if (defender.ArmourStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.Armour && !defender.Withdrawing)
                 {
-                    float armourStrength = defaultAirstrike;
+                    float damage = defaultAirstrike;
                     defaultAirstrike -= defender.ArmourStrength[part];
-                    defender.ArmourStrength[part] -= armourStrength;
+                    defender.ArmourStrength[part] -= damage;
 
                     if (defender.ArmourStrength[part] < 0)
                         defender.ArmourStrength[part] = 0;
@@ -1084,9 +1084,9 @@ public class Battle : MonoBehaviour
                 fullAirstrike = defaultAirstrike;
                 if (defender.PointDefenseStrength[part] > 0 && defender.NextDefence == Battle_Ship.Defence.PointDefense && !defender.Withdrawing)
                 {
-                    float defenseStrength = defaultAirstrike;
+                    float damage = defaultAirstrike;
                     defaultAirstrike -= defender.PointDefenseStrength[part];
-                    defender.PointDefenseStrength[part] -= defenseStrength;
+                    defender.PointDefenseStrength[part] -= damage;
 
                     if (defender.PointDefenseStrength[part] < 0)
                         defender.PointDefenseStrength[part] = 0;

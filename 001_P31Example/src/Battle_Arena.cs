@@ -34,8 +34,8 @@ public class Battle_Arena : MonoBehaviour {
 	void SpawnObstacle(int type) {
 		GameObject obj = (GameObject)Instantiate(obstaclePrefabs[type]);
 		obj.transform.parent = transform;
-		bool canPlace = true;
-		while(canPlace) {
+		bool spotTaken = true;
+		while(spotTaken) {
 			obj.transform.position = Random.insideUnitSphere * Random.Range(0, 2800);
 			if(obj.layer != LayerMask.NameToLayer("ObstacleAsteroid")) {
 				obj.transform.position = new Vector3(obj.transform.position.x, Random.Range(-50, 50), obj.transform.position.z);
@@ -47,8 +47,8 @@ public class Battle_Arena : MonoBehaviour {
 				break;
 			}
 			foreach(GameObject t in obstacles) {
-				canPlace = (obj.transform.position - t.transform.position).magnitude < 850f; 
-				if(canPlace) {
+				spotTaken = (obj.transform.position - t.transform.position).magnitude < 850f; 
+				if(spotTaken) {
 					break;
 				}
 			}

@@ -40,13 +40,13 @@ public class Battle_Missile : MonoBehaviour
 			accelerationToSpeed += Time.deltaTime;
 		}
 		
-		Vector3 targetRotation = initialTargetLocation - initialPosition;
+		Vector3 toTarget = initialTargetLocation - initialPosition;
 		float targetDistance = (initialTargetLocation - initialPosition).magnitude;
 		float desiredHeight = targetDistance * 0.1f;
 
 		Vector3[] path = new Vector3[3];
 		path[0] = initialPosition;
-		path[1] = initialPosition + Vector3.up * desiredHeight + targetRotation * .50f;
+		path[1] = initialPosition + Vector3.up * desiredHeight + toTarget * .50f;
 		path[2] = hasCollided ? adjustedTarget : initialTargetLocation;
 		
 		iTween.PutOnPath(gameObject,path,speedMod);

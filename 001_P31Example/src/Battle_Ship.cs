@@ -248,12 +248,12 @@ public class Battle_Ship : MonoBehaviour
 			
 			writer.Write( (byte)NextAttack );
 			writer.Write( (byte)NextDefence );
-			writer.Write( (float)ShieldStrength[0] );
-			writer.Write( (float)ShieldStrength[1] );
-			writer.Write( (float)PointDefenseStrength[0] );
-			writer.Write( (float)PointDefenseStrength[1] );
-			writer.Write( (float)ArmourStrength[0] );
-			writer.Write( (float)ArmourStrength[1] );
+			writer.Write( ShieldStrength[0] );
+			writer.Write( ShieldStrength[1] );
+			writer.Write( PointDefenseStrength[0] );
+			writer.Write( PointDefenseStrength[1] );
+			writer.Write( ArmourStrength[0] );
+			writer.Write( ArmourStrength[1] );
 			writer.Write( HullIntegrity );
 			
 			writer.Write( Withdrawing );
@@ -426,7 +426,7 @@ public class Battle_Ship : MonoBehaviour
 	{
 		Battle_CannonShell	slug = other.gameObject.GetComponent<Battle_CannonShell>();
 		Battle_Laser		beam = other.gameObject.GetComponent<Battle_Laser>();
-		Battle_Missile		mslp = other.gameObject.GetComponent<Battle_Missile>();
+		Battle_Missile		missile = other.gameObject.GetComponent<Battle_Missile>();
 		
 		if( slug != null )
 		{
@@ -452,9 +452,9 @@ public class Battle_Ship : MonoBehaviour
 				HitByWeapon( Weapon.Laser );
 			}
 		}
-		else if( mslp != null )
+		else if( missile != null )
 		{
-			if( mslp.parentShip == this.transform )
+			if( missile.parentShip == this.transform )
 			{
 				return;
 			}
