@@ -42,9 +42,9 @@ public class BattleUI_DistanceRuler : MonoBehaviour
             list.Add(new Vector3(xMax, -100, i) + midPoint);
         }
 
-        var thingy = new VectorLine("Grid Small Steps", list.ToArray(), mat, width, LineType.Discrete);
-        thingy.Draw3D();
-        return thingy;
+        var line = new VectorLine("Grid Small Steps", list.ToArray(), mat, width, LineType.Discrete);
+        line.Draw3D();
+        return line;
     }
 
     void OnEnable()

@@ -555,7 +555,7 @@ public class BattleUI_GameEnd : MonoBehaviour
 	{
 		Player.Local.BattlesPlayed++;
 		this.mainMenuButton.gameObject.SetActive(false);
-		if ((UnityEngine.Object)Battle.Instance != null && (UnityEngine.Object)Battle.Instance.LocalShip != null && Interop.Instance != null && Battle.GameId != -1)
+		if (Battle.Instance != null && Battle.Instance.LocalShip != null && Interop.Instance != null && Battle.GameId != -1)
 		{
 			Battle_Ship localShip = Battle.Instance.LocalShip;
 			if (Mathf.Approximately(localShip.HullIntegrity, localShip.ShipData.HullIntegrity + localShip.ShipData.HullBonus) && this.GameOutcome == BattleUI_GameEnd.Outcome.VictoryByDestruction)

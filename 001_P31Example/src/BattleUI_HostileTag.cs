@@ -49,9 +49,9 @@ public class BattleUI_HostileTag : MonoBehaviour
     {
         // Detect if the player decided to purchase a scan, if not, stop
 
-        Battle_Ship u = Battle.Instance.LocalShip;
+        Battle_Ship ship = Battle.Instance.LocalShip;
 
-        if(ScanPopup.GetComponent<MenuUI_Popup>().Result == MenuUI_Popup.CloseReason.Ok && !u.PerformsScan)
+        if(ScanPopup.GetComponent<MenuUI_Popup>().Result == MenuUI_Popup.CloseReason.Ok && !ship.PerformsScan)
         {
             Battle.Instance.LocalShip.PerformsScan = true;
 
@@ -64,14 +64,14 @@ public class BattleUI_HostileTag : MonoBehaviour
 
                 Utilities.SyncParameter(Player.Local, "Scans", Player.Local.Scans.ToString());
             }
-            else if (u.ShipData.Scans > 0)
+            else if (ship.ShipData.Scans > 0)
             {
-                u.ShipData.Scans--;
+                ship.ShipData.Scans--;
 
-                if (u.ShipData.Scans < 0) // Because someone really managed to get a negative amount
-                    u.ShipData.Scans = 0;
+                if (ship.ShipData.Scans < 0) // Because someone really managed to get a negative amount
+                    ship.ShipData.Scans = 0;
 
-                Utilities.SyncParameter(u.ShipData, "Scans", u.ShipData.Scans.ToString());
+                Utilities.SyncParameter(ship.ShipData, "Scans", ship.ShipData.Scans.ToString());
             }
 
             BattleUI.Instance.Planning.AddMessageToQueue("[AAFFAA]Tactical:[FFFFFF] Scan reports coming in, Sir.");

@@ -272,7 +272,7 @@ public class BattleUI_InProgress2 : MonoBehaviour
         }
 
         // IF we were obstructed
-        if ((modifiedFlags & 2) != 0)
+        if ((modifiedFlags & (int)Battle.DamageFlags.Obstructed) != 0)
         {
             return BlockedResult.Obstructed;
         }

@@ -620,10 +620,10 @@ public class BattleUI_Planning : MonoBehaviour {
     
     roundIndicator.text = "Round " + Battle.Round;
 		
-    int shotsFired = 0;
-    float laserDamage = Battle.AttackDamage(Battle_Ship.Weapon.Laser, ship, Battle.Instance.HostileShip, ref shotsFired);
-    float cannonDamage = Battle.AttackDamage(Battle_Ship.Weapon.Cannon, ship, Battle.Instance.HostileShip, ref shotsFired);
-    float missileDamage = Battle.AttackDamage(Battle_Ship.Weapon.Missile, ship, Battle.Instance.HostileShip, ref shotsFired);
+    int damageFlags = 0;
+    float laserDamage = Battle.AttackDamage(Battle_Ship.Weapon.Laser, ship, Battle.Instance.HostileShip, ref damageFlags);
+    float cannonDamage = Battle.AttackDamage(Battle_Ship.Weapon.Cannon, ship, Battle.Instance.HostileShip, ref damageFlags);
+    float missileDamage = Battle.AttackDamage(Battle_Ship.Weapon.Missile, ship, Battle.Instance.HostileShip, ref damageFlags);
 		laserDamageEstimate.text = laserDamage < 10f ? laserDamage.ToString("0.0") : laserDamage.ToString("0");
 		cannonDamageEstimate.text = cannonDamage < 10f ? cannonDamage.ToString("0.0") : cannonDamage.ToString("0");
 		missileDamageEstimate.text = missileDamage < 10f ? missileDamage.ToString("0.0") : missileDamage.ToString("0");

@@ -19,14 +19,14 @@ public class BattleUI_ShipHealthIndicator : MonoBehaviour {
 	}
 	
 	public void RefreshUI() {
-		healthIndicator.value = owningShip.HullIntegrity / (float)(owningShip.ShipData.HullIntegrity + owningShip.ShipData.HullBonus);
+		healthIndicator.value = owningShip.HullIntegrity / (owningShip.ShipData.HullIntegrity + owningShip.ShipData.HullBonus);
 		nameLabel.text = owningName;
 		string health = owningShip.HullIntegrity.ToString("0.0");
 		if(owningShip.HullIntegrity > 4) {
 			health = owningShip.HullIntegrity.ToString("0");	
 		}
 		healthLabel.text = health + "/" + (owningShip.ShipData.HullIntegrity + owningShip.ShipData.HullBonus).ToString("0");
-		healthPercentLabel.text = (owningShip.HullIntegrity / (float)(owningShip.ShipData.HullIntegrity + owningShip.ShipData.HullBonus)).ToString("0%");
+		healthPercentLabel.text = (owningShip.HullIntegrity / (owningShip.ShipData.HullIntegrity + owningShip.ShipData.HullBonus)).ToString("0%");
 	}
 	
 	IEnumerator FlashHealthMajor(){
