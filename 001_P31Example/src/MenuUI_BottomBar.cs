@@ -92,11 +92,11 @@ public class MenuUI_BottomBar : MonoBehaviour
 	private void Start()
 	{
 		lastSalvageQuantity = Player.Local.Salvage;
-		UIEventListener.Get(salvageButton.gameObject).onClick += (UIEventListener.VoidDelegate)delegate
+		UIEventListener.Get(salvageButton.gameObject).onClick += delegate
 		{
 			getSalvagePopup.gameObject.SetActive(true);
 		};
-		UIEventListener.Get(profilePicture.gameObject).onClick += (UIEventListener.VoidDelegate)delegate
+		UIEventListener.Get(profilePicture.gameObject).onClick += delegate
 		{
 			RatingInfoPopup.gameObject.SetActive(true);
 		};
@@ -144,50 +144,50 @@ public class MenuUI_BottomBar : MonoBehaviour
 			shipClass.text = ship.Weight + " tonne " + Utilities.WeightToClass(ship.Weight);
 			shipName.text = ship.Name;
 			Utilities.VerifyLocalData();
-			bool flag = ship.Weight >= Config.DeepScanWeight;
-			if (flag && !Player.Local.UsefulBools[0])
+			bool heavyEnough = ship.Weight >= Config.DeepScanWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenScanAchievement])
 			{
-				Player.Local.UsefulBools[0] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenScanAchievement] = true;
 				unlockedScans.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Config.AirstrikeWeight;
-			if (flag && !Player.Local.UsefulBools[1])
+			heavyEnough = ship.Weight >= Config.AirstrikeWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenAirstrikeAchievement])
 			{
-				Player.Local.UsefulBools[1] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenAirstrikeAchievement] = true;
 				unlockedAirstrikes.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Config.DefenseRestoreWeight;
-			if (flag && !Player.Local.UsefulBools[2])
+			heavyEnough = ship.Weight >= Config.DefenseRestoreWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenDefenseRegenAchievement])
 			{
-				Player.Local.UsefulBools[2] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenDefenseRegenAchievement] = true;
 				unlockedDefenseRegen.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Config.MicroJumpWeight;
-			if (flag && !Player.Local.UsefulBools[3])
+			heavyEnough = ship.Weight >= Config.MicroJumpWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenMicroJumpAchievement])
 			{
-				Player.Local.UsefulBools[3] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenMicroJumpAchievement] = true;
 				unlockedMicroJumps.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Config.DisruptorWeight;
-			if (flag && !Player.Local.UsefulBools[4])
+			heavyEnough = ship.Weight >= Config.DisruptorWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenDisruptorAchievement])
 			{
-				Player.Local.UsefulBools[4] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenDisruptorAchievement] = true;
 				unlockedDisruptor.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Config.RepairBotsWeight;
-			if (flag && !Player.Local.UsefulBools[5])
+			heavyEnough = ship.Weight >= Config.RepairBotsWeight;
+			if (heavyEnough && !Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenRepairBotsAchievement])
 			{
-				Player.Local.UsefulBools[5] = true;
+				Player.Local.UsefulBools[(int)Player.UsefulBooleans.HasSeenRepairBotsAchievement] = true;
 				unlockedRepairBots.gameObject.SetActive(true);
 				Utilities.SaveState(Player.Local, "local");
 			}
-			flag = ship.Weight >= Utilities.FrigateWeight;
-			if (flag && !Achievements.AllAchievements[25].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.FrigateWeight;
+			if (heavyEnough && !Achievements.AllAchievements[25].Achieved.HasValue)
 			{
 				Dictionary<string, object> dictionary = new Dictionary<string, object>();
 				dictionary.Add("f", "18");
@@ -195,50 +195,50 @@ public class MenuUI_BottomBar : MonoBehaviour
 				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
 				request.OnComplete += SyncAchievements;
 			}
-			flag = ship.Weight >= Utilities.DestroyerWeight;
-			if (flag && !Achievements.AllAchievements[6].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.DestroyerWeight;
+			if (heavyEnough && !Achievements.AllAchievements[6].Achieved.HasValue)
 			{
-				Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
-				dictionary2.Add("f", "18");
-				dictionary2.Add("id", "6");
-				Request request2 = Interop.Instance.SendRequest(dictionary2, Interop.OperationCodes.Runtime);
-				request2.OnComplete += SyncAchievements;
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary.Add("f", "18");
+				dictionary.Add("id", "6");
+				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
+				request.OnComplete += SyncAchievements;
 			}
-			flag = ship.Weight >= Utilities.CruiserWeight;
-			if (flag && !Achievements.AllAchievements[26].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.CruiserWeight;
+			if (heavyEnough && !Achievements.AllAchievements[26].Achieved.HasValue)
 			{
-				Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
-				dictionary3.Add("f", "18");
-				dictionary3.Add("id", "26");
-				Request request3 = Interop.Instance.SendRequest(dictionary3, Interop.OperationCodes.Runtime);
-				request3.OnComplete += SyncAchievements;
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary.Add("f", "18");
+				dictionary.Add("id", "26");
+				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
+				request.OnComplete += SyncAchievements;
 			}
-			flag = ship.Weight >= Utilities.HeavyCruiserWeight;
-			if (flag && !Achievements.AllAchievements[27].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.HeavyCruiserWeight;
+			if (heavyEnough && !Achievements.AllAchievements[27].Achieved.HasValue)
 			{
-				Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
-				dictionary4.Add("f", "18");
-				dictionary4.Add("id", "27");
-				Request request4 = Interop.Instance.SendRequest(dictionary4, Interop.OperationCodes.Runtime);
-				request4.OnComplete += SyncAchievements;
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary.Add("f", "18");
+				dictionary.Add("id", "27");
+				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
+				request.OnComplete += SyncAchievements;
 			}
-			flag = ship.Weight >= Utilities.BattleshipWeight;
-			if (flag && !Achievements.AllAchievements[7].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.BattleshipWeight;
+			if (heavyEnough && !Achievements.AllAchievements[7].Achieved.HasValue)
 			{
-				Dictionary<string, object> dictionary5 = new Dictionary<string, object>();
-				dictionary5.Add("f", "18");
-				dictionary5.Add("id", "7");
-				Request request5 = Interop.Instance.SendRequest(dictionary5, Interop.OperationCodes.Runtime);
-				request5.OnComplete += SyncAchievements;
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary.Add("f", "18");
+				dictionary.Add("id", "7");
+				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
+				request.OnComplete += SyncAchievements;
 			}
-			flag = ship.Weight >= Utilities.DreadnoughtWeight;
-			if (flag && !Achievements.AllAchievements[28].Achieved.HasValue)
+			heavyEnough = ship.Weight >= Utilities.DreadnoughtWeight;
+			if (heavyEnough && !Achievements.AllAchievements[28].Achieved.HasValue)
 			{
-				Dictionary<string, object> dictionary6 = new Dictionary<string, object>();
-				dictionary6.Add("f", "18");
-				dictionary6.Add("id", "28");
-				Request request6 = Interop.Instance.SendRequest(dictionary6, Interop.OperationCodes.Runtime);
-				request6.OnComplete += SyncAchievements;
+				Dictionary<string, object> dictionary = new Dictionary<string, object>();
+				dictionary.Add("f", "18");
+				dictionary.Add("id", "28");
+				Request request = Interop.Instance.SendRequest(dictionary, Interop.OperationCodes.Runtime);
+				request.OnComplete += SyncAchievements;
 			}
 		}
 	}
@@ -330,9 +330,9 @@ public class MenuUI_BottomBar : MonoBehaviour
 		if (Request.current.successful && Request.current.Response != null)
 		{
 			Dictionary<string, object> response = Request.current.Response;
-			foreach (Achievement value2 in Achievements.AllAchievements.Values)
+			foreach (Achievement achievement in Achievements.AllAchievements.Values)
 			{
-				value2.Achieved = null;
+				achievement.Achieved = null;
 			}
 			foreach (KeyValuePair<string, object> item in response)
 			{
@@ -349,7 +349,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 					continue;
 				}
 				int key = int.Parse(item.Key);
-				DateTime now = DateTime.Parse(item.Value.ToString());
+				DateTime achievedAt = DateTime.Parse(item.Value.ToString());
 				if (!Achievements.AllAchievements.ContainsKey(key))
 				{
 					continue;
@@ -357,7 +357,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 				DateTime? achieved = Achievements.AllAchievements[key].Achieved;
 				if (!achieved.HasValue)
 				{
-					Achievements.AllAchievements[key].Achieved = now;
+					Achievements.AllAchievements[key].Achieved = achievedAt;
 				}
 				Achievements.AllAchievements[key].FacebookShared = response["fb_" + key].ToString() == "1";
 				if (response["reward_" + key].ToString() == "1")
@@ -430,8 +430,8 @@ public class MenuUI_BottomBar : MonoBehaviour
 		}
 		motdSync.OnComplete -= OnReceiveMotd;
 		motdSync = null;
-		bool flag = Player.Local.BattlesPlayed == 1;
-		if (!flag)
+		bool isFirstBattle = Player.Local.BattlesPlayed == 1;
+		if (!isFirstBattle)
 		{
 			if (Player.Local.BattlesPlayed == 8)
 			{
@@ -453,10 +453,10 @@ public class MenuUI_BottomBar : MonoBehaviour
 				Dictionary<string, object> response = request.Response;
 				IncomingChallengePopup.HostilePlayerData = new Player();
 				IncomingChallengePopup.HostileShipData = new Ship();
-				Dictionary<string, object> data = response["ship"] as Dictionary<string, object>;
-				Dictionary<string, object> data2 = response["player"] as Dictionary<string, object>;
-				Utilities.SyncData(IncomingChallengePopup.HostilePlayerData, data2);
-				Utilities.SyncData(IncomingChallengePopup.HostileShipData, data);
+				Dictionary<string, object> shipData = response["ship"] as Dictionary<string, object>;
+				Dictionary<string, object> playerData = response["player"] as Dictionary<string, object>;
+				Utilities.SyncData(IncomingChallengePopup.HostilePlayerData, playerData);
+				Utilities.SyncData(IncomingChallengePopup.HostileShipData, shipData);
 				IncomingChallengePopup.ChallengeId = int.Parse(response["cid"].ToString());
 				IncomingChallengePopup.gameObject.SetActive(true);
 			}
@@ -585,7 +585,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 		if (Request.current.successful)
 		{
 			Dictionary<string, object> response = Request.current.Response;
-			float num = 0f;
+			float totalEonars = 0f;
 			foreach (KeyValuePair<string, object> item in response)
 			{
 				if (!item.Key.Contains("rslt"))
@@ -594,7 +594,7 @@ public class MenuUI_BottomBar : MonoBehaviour
 				}
 				MenuUI_OldGame.BattleResult battleResult = new MenuUI_OldGame.BattleResult();
 				Dictionary<string, object> dictionary = item.Value as Dictionary<string, object>;
-				float num2 = float.Parse(dictionary["eonars"].ToString());
+				float eonars = float.Parse(dictionary["eonars"].ToString());
 				if (!dictionary.ContainsKey("Username"))
 				{
 					battleResult.username = dictionary["username"].ToString();
@@ -603,13 +603,13 @@ public class MenuUI_BottomBar : MonoBehaviour
 				{
 					battleResult.username = dictionary["Username"].ToString();
 				}
-				battleResult.reward = num2.ToString("0.0");
-				num += num2;
+				battleResult.reward = eonars.ToString("0.0");
+				totalEonars += eonars;
 				battleResult.endTime = DateTime.Parse(dictionary["end"].ToString());
 				if (dictionary.ContainsKey("winnerId"))
 				{
-					int num3 = int.Parse(dictionary["winnerId"].ToString());
-					if (num3 == Player.Local.Id)
+					int winnerId = int.Parse(dictionary["winnerId"].ToString());
+					if (winnerId == Player.Local.Id)
 					{
 						battleResult.outcome = "Victory";
 					}

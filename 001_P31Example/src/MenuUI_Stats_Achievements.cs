@@ -24,19 +24,19 @@ public class MenuUI_Stats_Achievements : MonoBehaviour
 			GameObject o = GameObject.Instantiate(AchievementPrefab) as GameObject;
 			o.transform.parent = achievementsGrid.transform;
 			o.transform.localScale = Vector3.one;
-			MenuUI_AchievementIcon ucui = o.GetComponent<MenuUI_AchievementIcon>();
-			ucui.AchievementReferenced = a;
-			ucui.Popup = AchievementsPopup;
-			ucui.GetComponent<UIWidget>().SetAnchor(scrollView.gameObject, 0,-120,-32,0);
-			ucui.GetComponent<UIWidget>().bottomAnchor.target = null;
-			ucui.GetComponent<UIWidget>().topAnchor.target = null;
-			ucui.GetComponent<UIWidget>().UpdateAnchors();
-			ucui.GetComponent<UIWidget>().height = 120;
-			ucui.background.SetAnchor(scrollView.gameObject, 0, -120, -32, 0);
-			ucui.background.bottomAnchor.target = null;
-			ucui.background.topAnchor.target = null;
-			ucui.background.height = 120;
-			ucui.background.UpdateAnchors();
+			MenuUI_AchievementIcon icon = o.GetComponent<MenuUI_AchievementIcon>();
+			icon.AchievementReferenced = a;
+			icon.Popup = AchievementsPopup;
+			icon.GetComponent<UIWidget>().SetAnchor(scrollView.gameObject, 0,-120,-32,0);
+			icon.GetComponent<UIWidget>().bottomAnchor.target = null;
+			icon.GetComponent<UIWidget>().topAnchor.target = null;
+			icon.GetComponent<UIWidget>().UpdateAnchors();
+			icon.GetComponent<UIWidget>().height = 120;
+			icon.background.SetAnchor(scrollView.gameObject, 0, -120, -32, 0);
+			icon.background.bottomAnchor.target = null;
+			icon.background.topAnchor.target = null;
+			icon.background.height = 120;
+			icon.background.UpdateAnchors();
 			
 			o.GetComponent<UIDragScrollView>().scrollView = scrollView;
 		}

@@ -95,8 +95,7 @@ public class MenuUI_Stats_History : MonoBehaviour
 			        hi.GetComponent<UIWidget>().topAnchor.target = null;
 					hi.GetComponent<UIWidget>().UpdateAnchors();
 					hi.GetComponent<UIWidget>().height = 100;
-					int o1 = int.Parse(kv.Key.Remove(0,4)) + rangeStart;
-					hi.name = o1.ToString("000000");
+					hi.name = (int.Parse(kv.Key.Remove(0,4)) + rangeStart).ToString("000000");
 					hi.Data = kv.Value as Dictionary<string, object>;
 					
 					hi.transform.parent = gamesGrid.transform;
