@@ -86,9 +86,9 @@ public class ClickBot : MonoBehaviour
 		Application.runInBackground = true;
 	}
 
-    private void OnPhaseChanged(int phase)
+    private void OnPhaseChanged(int pass)
     {
-		if(Battle.Instance.CurrentPhase == Battle.Phase.Planning && phase == 2 && Battle.Round > 0)
+		if(Battle.Instance.CurrentPhase == Battle.Phase.Planning && pass == 2 && Battle.Round > 0)
 		{
 			// strategy
 			willAirstrike = UnityEngine.Random.Range( 0,40) < 2 && !(Battle.Instance.LocalShip.ShipData.Weight < Config.AirstrikeWeight);
@@ -98,7 +98,7 @@ public class ClickBot : MonoBehaviour
 			StartCoroutine("Play");
 			gameStart = DateTime.Now;
 		}
-		else if(Battle.Instance.CurrentPhase == Battle.Phase.GameEnd && phase == 2)
+		else if(Battle.Instance.CurrentPhase == Battle.Phase.GameEnd && pass == 2)
 		{
 			StartCoroutine("Quit");
 		}

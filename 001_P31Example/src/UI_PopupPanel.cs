@@ -7,7 +7,7 @@ public class UI_PopupPanel : MonoBehaviour {
 	// Update is called once per frame
 	void Update () 
 	{
-		BoxCollider col = GetComponent<BoxCollider>() as BoxCollider;
+		BoxCollider col = GetComponent<BoxCollider>();
 		if (col != null)
 		{
 			Background.SetActive(col.enabled);
